@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 using BriroVan.Helpers;
 using BriroVan.Interfaces;
 using BriroVan.Models;
-using BriroVan.Views.BarcodeReaderView;
 using DorvaLinCommon.Bluetooth;
 
 namespace BriroVan

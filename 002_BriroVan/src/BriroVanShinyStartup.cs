@@ -14,6 +14,12 @@ namespace BriroVan
         /// channel.
         /// </summary>
         public static readonly string CHANNEL_ID= "DorleriaOneBooking";
+
+        public override void ConfigureServices(IServiceCollection services)
+        {
+            services.UseNotifications<NotificationDelegate>();
+            services.UseBleCentral();
+        }
        
     }
 }

@@ -29,7 +29,7 @@ namespace BriroVan
 
             // Other platforms keep the default tab placement and header settings.
             if(Device.RuntimePlatform== "Android")
-                this.On<Android>().SetToolbarPlacement(ToolbarPlacement.Bottom);
+                this.On<Android>().SetToolbarPlacement(Xamarin.Forms.PlatformConfiguration.AndroidSpecific.ToolbarPlacement.Bottom);
             else if (Device.RuntimePlatform == "UWP")
                 this.On<Xamarin.Forms.PlatformConfiguration.Windows>().SetHeaderIconsEnabled(true);
                

@@ -10,7 +10,6 @@ using BriroVan.Models;
 using BriroVan.Views;
 using BriroVan.Helpers;
 
-using BriroVan.CustomControls;
 using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using Shiny;

@@ -264,7 +264,7 @@ namespace BriroVan.Services
                 // with its own. All ten keys form the mask sent in "Props".
                 var Props = new Dictionary<string, string>
                 {
-                    { "spblogo",App.Current.HttpSpbLogo },
+                    { "spblogo",App.Current.HttpPribenixLogo },
                     { "usebeacons",App.Current.UseBeacons.ToString() },
                     { "beaconuuid",App.Current.Beacon_UUID.ToString() },
                     { "beaconfilter",App.Current.Beacon_Filter },
@@ -306,7 +306,7 @@ namespace BriroVan.Services
                 if (wsi.hasparameters)
                 {
                     if (wsi.parameters.spblogo != null)
-                        App.Current.HttpSpbLogo = wsi.parameters.spblogo;
+                        App.Current.HttpPribenixLogo = wsi.parameters.spblogo;
                     if (wsi.parameters.usebeacons.HasValue)
                         App.Current.UseBeacons = wsi.parameters.usebeacons.Value;
                     if (wsi.parameters.emulatebeaconlist != null)

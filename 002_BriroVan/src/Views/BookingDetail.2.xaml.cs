@@ -6,7 +6,6 @@ using BriroVan.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Microsoft.Extensions.DependencyInjection;
-using BriroVan.Libraries;
 
 namespace BriroVan.Views
 {
@@ -16,12 +15,6 @@ namespace BriroVan.Views
         #region Events and Handlers
 
         public EventHandler UpdateList;
-
-        #endregion
-
-        #region Proprietà
-
-        public Prenotazioni_GroupEventsViewModel vm;
 
         #endregion
 
@@ -47,25 +40,6 @@ namespace BriroVan.Views
             this.Title = "Dettaglio Prenotazione";
 
 		}
-
-        protected override void OnAppearing()
-        {
-            try
-            {
-                // The cast uses "as", so a BindingContext of another type leaves vm null instead
-                // of throwing; the catch only runs for other failures.
-                vm = this.BindingContext as Prenotazioni_GroupEventsViewModel;
-            }
-            catch
-            {
-                if (Navigation.NavigationStack != null)
-                {
-                    // The PopAsync task is not awaited, so the page may still be on screen when
-                    // OnAppearing returns.
-                    Navigation.PopAsync();
-                }
-            }
-        }
 
         #endregion
 
@@ -147,8 +121,8 @@ namespace BriroVan.Views
             gridPartecipanti.Children.Add(lblPartecipanti);
 
             var lblPin = new Label { TextColor = Color.FromHex("#0083A9") };
-            lblPin.SetBinding(Label.TextProperty, new Binding("PIN", stringFormat: "Codice PIN: {0}"));
-            lblPin.SetBinding(VisualElement.IsVisibleProperty, "PIN_VISIBLE");
+            lblPin.SetBinding(Label.TextProperty, new Binding("Item.PIN", stringFormat: "Codice PIN: {0}"));
+            lblPin.SetBinding(VisualElement.IsVisibleProperty, "Item.PIN_VISIBLE");
 
             var stackPartecipanti = new StackLayout
             {
@@ -538,39 +512,6 @@ namespace BriroVan.Views
             pulsante.SetBinding(VisualElement.IsVisibleProperty, visibile);
             pulsante.Clicked += azione;
             return pulsante;
-        }
-
-        #endregion
-
-        #region Metodi Statici
-
-        /// <summary>
-        /// The labels, buttons and client are never read; only the option reaches the model load.
-        /// </summary>
-        public static Task RefreshAsync(HttpClient client, long option, Label lblTimeStart, Label lblTimeEnd, 
-            Label lblStarting, Label lblEnding, Label lblIntegrity, 
-            Button btnEdit, Button btnDelete, Button btnCheckIn, Button btnLeft, Button btnExtend)
-        {
-            // A TaskCompletionSource lets the caller await the background load without receiving
-            // its exceptions.
-            var tcs = new TaskCompletionSource<int>();
-
-            Task.Run(() =>
-            {
-                try
-                {
-                    PrenotazioniDETAILDataModel m = new PrenotazioniDETAILDataModel();
-                    m.Load(option);
-                }
-                catch
-                {
-                }
-                // TrySetResult is called once after the try, so the task completes whether or not
-                // Load succeeded.
-                tcs.TrySetResult(0);
-            });
-
-            return tcs.Task;
         }
 
         #endregion

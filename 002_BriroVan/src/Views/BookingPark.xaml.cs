@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 using BriroVan.Models;
 using BriroVan.Services;
 
-using DorvaLinCommon.Utilities;
 using DorvaLinCommon.Bluetooth;
 
 namespace BriroVan.Views
@@ -78,7 +77,7 @@ namespace BriroVan.Views
 
         async void Checkin_Clicked(System.Object sender, System.EventArgs e)
         {
-            SaveBookingResult result = await BriroVan.Services.DataStore.SaveBooking(this, item, null, null, "PI");
+            EditBookingResponse result = await BriroVan.Services.DataStore.SaveBooking(this, item, null, null, "PI");
             if (result.Success)
             {
                 await DisplayAlert("Operazione eseguita", "Parcheggio prenotato.", "OK");
@@ -94,7 +93,7 @@ namespace BriroVan.Views
 
         async void Checkout_Clicked(System.Object sender, System.EventArgs e)
         {
-            SaveBookingResult result = await BriroVan.Services.DataStore.SaveBooking(this, item, null, null, "BK");
+            EditBookingResponse result = await BriroVan.Services.DataStore.SaveBooking(this, item, null, null, "BK");
             if (result.Success)
             {
                 await DisplayAlert("Operazione eseguita", "Posto parcheggio liberato.", "OK");

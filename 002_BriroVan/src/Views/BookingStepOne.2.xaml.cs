@@ -8,15 +8,12 @@ using BriroVan.Services;
 using Syncfusion.XForms.PopupLayout;
 using Syncfusion.XForms.TextInputLayout;
 using DorvaLinCommon.Models;
-using DorvaLinCommon.Services;
 using Newtonsoft.Json;
 
 namespace BriroVan.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BookingStepOne : ContentPage
     {
-        private BookingViewModel VM;
 
         private BookingStepOne page;
         private PopupLayout popup;
@@ -35,189 +32,6 @@ namespace BriroVan.Views
         private Syncfusion.XForms.Buttons.SfCheckBox chkRecursive;
         private Label lblRecursive;
         private ListView ItemsListView;
-
-        public BookingStepOne()
-        {
-            InitializeComponent();
-        }
-
-        /// <summary>
-        /// The menu is reloaded first. Returning false lets the default back navigation go ahead.
-        /// </summary>
-        protected override bool OnBackButtonPressed()
-        {
-
-            MainPage mp = (MainPage)App.Current.MainPage;
-            mp.ReloadMenu();
-            return false;
-
-        }
-
-        public BookingStepOne(BookingViewModel VM)
-        {
-            // The binding context is set before the controls are built, so every binding created
-            // in InitializeComponent resolves against this view model from the start.
-            this.BindingContext = this.VM = VM;
-            InitializeComponent();
-            SetCalendarImage();
-            
-            this.Title = "Nuova Prenotazione";
-            // Loading runs only after the controls exist, so the values it sets reach the bound
-            // pickers and labels.
-            VM.Load();
-            
-        }
-
-        private void SetCalendarImage()
-        {
-            
-          
-        }
-
-        public async void OnChangedDate(object sender, FocusEventArgs e)
-        {
-            
-
-        }
-
-        private async void Button_Capacity(object sender, EventArgs e)
-        {
-            VM.SelectedCapacity = ((Button)sender).Text;
-            popup.IsOpen = false;
-        }
-
-        private async void Button_TapStartTime(object sender, EventArgs e)
-        {
-            // TimeSpan "hh" gives 00–23, so 9:05 becomes "09:05". Parsing that yields today's date
-            // at 09:05, so STARTTIME keeps only the picked time.
-            string val = ((TimePicker)sender).Time.ToString("hh\\:mm");
-            VM.FindItem.STARTTIME = DateTime.Parse(val);
-        }
-
-        private async void Button_TapEndTime(object sender, EventArgs e)
-        {
-
-        }
-
-        /// <summary>
-        /// A tap toggles the popup, so a second tap closes it.
-        /// </summary>
-        async void Capacity_Tapped(System.Object sender, System.EventArgs e)
-        {
-            if (popup.IsOpen)
-                popup.IsOpen = false;
-            else
-            {
-                popup.IsOpen = true;
-            }
-        }
-
-        private void CheckBox_Chiuso_Billboard_Tapped(object sender, EventArgs e)
-        {
-            popup.IsOpen = true;
-
-        }
-
-        /// <summary>
-        /// Tapping the row reopens the popup only while recurrence is already on.
-        /// </summary>
-        private void Recurse_Tapped(object sender, EventArgs e)
-        {
-            if (VM.Recurrence.IsRecursive == true)
-            {
-                popup.IsOpen = true;
-            }
-        }
-
-        /// <summary>
-        /// The popup follows the checkbox: it opens when recurrence is switched on and closes when
-        /// it is switched off.
-        /// </summary>
-        void chkRecursive_StateChanged(System.Object sender, Syncfusion.XForms.Buttons.StateChangedEventArgs e)
-        {
-            if (VM.Recurrence.IsRecursive == true)
-            {
-                popup.IsOpen = true;
-            }
-            else
-            {
-                popup.IsOpen = false;
-            }
-        }
-
-        async void Capacity_OKClicked(System.Object sender, System.EventArgs e)
-        {
-
-
-
-            // With a single capacity, that value is taken directly without reading the picker.
-            // With several, an unselected picker leaves SelectedCapacity null.
-            if (VM.FindItem.LIST_CAPACITY.Length == 1)
-            {
-                VM.SelectedCapacity = VM.FindItem.LIST_CAPACITY[0];
-            }
-            else
-            {
-                VM.SelectedCapacity = sfCapacity.SelectedItem?.ToString();
-            }
-            popup.IsOpen = false;
-
-        }
-
-        private async void Filter_Clicked(System.Object sender, System.EventArgs e)
-        {
-            FindPopupPage page = new FindPopupPage(VM);
-            // The pushed page works on the same view model, so the list is refreshed when it
-            // closes to show any changed filters.
-            page.Disappearing += (sender2, e2) => {
-                this.ItemsListView.BeginRefresh();
-            };
-            await Navigation.PushAsync(page);
-        }
-
-        private async void Map_Clicked(System.Object sender, System.EventArgs e)
-        {
-            MapPopupPage page = new MapPopupPage(VM);
-            // The list is refreshed after the map page closes, as it shares this view model.
-            page.Disappearing += (sender2, e2) => {
-                this.ItemsListView.BeginRefresh();
-            };
-            await Navigation.PushAsync(page);
-        }
-
-        /// <summary>
-        /// Both times are rebuilt from their "HH:mm" text. Any date part is replaced by today's
-        /// date and seconds are dropped, e.g. 14:30:45 becomes today at 14:30.
-        /// </summary>
-        void OnChangedTime(System.Object sender, Xamarin.Forms.FocusEventArgs e)
-        {
-            //Lo staccato assurdo è per avere il giusto formato sempre!
-            string val = VM.FindItem.STARTTIME.ToString("HH\\:mm");
-            VM.FindItem.STARTTIME = DateTime.Parse(val);
-            val = VM.FindItem.ENDTIME.ToString("HH\\:mm");
-            VM.FindItem.ENDTIME = DateTime.Parse(val);
-        }
-
-        private async void CB_OpenFindLocation(object sender, EventArgs e)
-        {
-
-        }
-
-       protected override void OnAppearing()
-        {
-
-        }
-
-        private void OpenFindLocation(object sender, EventArgs e)
-        {
-            FindLocation findLocation = new FindLocation(VM);
-            // The list is refreshed after a location is chosen, since the available positions
-            // depend on it.
-            findLocation.Disappearing += (sender2, e2) => {
-                this.ItemsListView.BeginRefresh();
-            };
-            this.Navigation.PushAsync(findLocation);
-        }
 
         /// <summary>
         /// When other is omitted it is default(T), so PlatformValue(20d, 50d) gives 0 on any
@@ -549,7 +363,7 @@ namespace BriroVan.Views
             ItemsListView.SetBinding(ListView.ItemsSourceProperty, "ListItems");
             ItemsListView.SetBinding(ListView.RefreshCommandProperty, "LoadItemsCommand");
             ItemsListView.SetBinding(ListView.IsRefreshingProperty, new Binding("IsBusy", BindingMode.OneWay));
-            ItemsListView.ItemTemplate = new DataTemplate(LoadItemTemplate);
+            ItemsListView.ItemTemplate = new DataTemplate(CreateResourceCell);
 
             StackLayout listLayout = new StackLayout { StyleClass = new List<string> { "CardBck" } };
             listLayout.Children.Add(positionsLabel);

@@ -1,12 +1,9 @@
 using Syncfusion.SfSchedule.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Syncfusion.SfPopupLayout.XForms;
-using Syncfusion.SfComboBox.XForms;
 using Syncfusion.XForms.Buttons;
 
 namespace BriroVan.Views {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BookingStepTwo : ContentPage {
 
         /// <summary>
@@ -115,6 +112,7 @@ namespace BriroVan.Views {
                 // SELECTED drives the checked state from the data item, so a preselected entry
                 // appears checked when the row is shown.
                 radioButton.SetBinding(SfRadioButton.IsCheckedProperty, new Binding("SELECTED"));
+                radioButton.StateChanged += ApplyChoice;
                 radioButton.SetValue(Grid.WidthRequestProperty, 20d);
                 radioButton.SetValue(Grid.MarginProperty, new Thickness(10, 0, 0, 0));
 

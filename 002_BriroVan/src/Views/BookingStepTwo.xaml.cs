@@ -7,7 +7,6 @@ using BriroVan.Interfaces;
 using BriroVan.Models;
 using BriroVan.Services;
 using BriroVan.ViewModels;
-using static BriroVan.Models.Enums;
 
 namespace BriroVan.Views
 {
@@ -37,6 +36,7 @@ namespace BriroVan.Views
             selectpool = SelectPool;
 
             InitializeComponent();
+            lstFasceOrarie.ItemTemplate = LoadDataTemplate();
 
             UniPage.SetGlobalControls(this.Content);
 
@@ -205,6 +205,13 @@ namespace BriroVan.Views
         private void Recurse_Tapped(object sender, EventArgs e)
         {
             popup.Recurse_Tapped(sender, e);
+        }
+
+        private void ApplyChoice(object sender, Syncfusion.XForms.Buttons.StateChangedEventArgs e)
+        {
+            // The checked slot becomes the booking's slot; SELECTED follows the radio button.
+            if (e.IsChecked == true)
+                viewModel.SelectedTimeSlot = (PoolTimeSlot)((BindableObject)sender).BindingContext;
         }
         #endregion
     }

@@ -6,9 +6,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Syncfusion.SfPopupLayout.XForms;
 
-using DorvaLinCommon.Global;
 using DorvaLinCommon.Bluetooth;
 
 using BriroVan.Models;
@@ -41,7 +39,7 @@ namespace BriroVan.Views
 				Password = App.Current.RememberLogin ? App.Current.Password ?? "" : "",
 				RememberLogin = App.Current.RememberLogin,
 
-				HttpSpbLogo = App.Current.HttpSpbLogo,
+				HttpSpbLogo = App.Current.HttpPribenixLogo,
 
 				LOGIN_FIELD_EMAIL_PLACEHOLDER = DependencyService.Resolve<ILocalized>().GetString("LOGIN_FIELD_EMAIL_PLACEHOLDER"),
 				LOGIN_FIELD_PASSWORD_PLACEHOLDER = DependencyService.Resolve<ILocalized>().GetString("LOGIN_FIELD_PASSWORD_PLACEHOLDER"),

@@ -11,13 +11,24 @@ namespace BriroVan.Views
 {
     public partial class PopupLayout : Syncfusion.XForms.PopupLayout.SfPopupLayout
     {
-        public PopupLayout()
+        /// <summary>
+        /// There is no PopupLayout.xaml: the popup body is the template built by ch, shown under
+        /// the header PopupTitle.
+        /// </summary>
+        private void InitializeComponent()
         {
-            InitializeComponent();
+            var contentTemplate = new DataTemplate();
+            var loader = new ch { root = this, parentValues = new object[] { contentTemplate, PopupView, this } };
+            ((Xamarin.Forms.Internals.IDataTemplate)contentTemplate).LoadTemplate = loader.LoadDataTemplate;
+            PopupView.ContentTemplate = contentTemplate;
+            PopupView.SetBinding(Syncfusion.XForms.PopupLayout.PopupView.HeaderTitleProperty, new Binding("PopupTitle", source: this));
         }
 
         private sealed partial class ch
         {
+            internal PopupLayout root;
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds the popup body: one outer StackLayout holding both the location tree and the
             /// recurrence grid. Only one of them is meant to show at a time, driven by
@@ -63,7 +74,7 @@ namespace BriroVan.Views
                 locationTree.Loaded += root.LocationTree_Loaded;
                 locationTree.SetBinding(SfTreeView.ItemsSourceProperty, "Locations");
                 locationTree.SelectionMode = Syncfusion.XForms.TreeView.SelectionMode.Extended;
-                locationTree.ItemTemplateContextType = ItemTemplateContextType.Item;
+                locationTree.ItemTemplateContextType = ItemTemplateContextType.Node;
                 locationTree.IsAnimationEnabled = true;
                 locationTree.ChildPropertyName = "ChildLocations";
                 // In recursive mode, checking a parent node also checks its children.
@@ -78,7 +89,7 @@ namespace BriroVan.Views
                 locationTree.HorizontalOptions = LayoutOptions.CenterAndExpand;
                 locationTree.NodeSizeMode = NodeSizeMode.Dynamic;
 
-                var itemTemplate = new DataTemplate();
+                var itemTemplate = root.CreateNodeTemplate();
                 // The item template's parent chain is this template's parents with three entries
                 // put in front: the DataTemplate, the tree and the outer layout. For example, if
                 // parentValues holds 2 objects, itemParents has 5: [itemTemplate, locationTree,
@@ -88,10 +99,6 @@ namespace BriroVan.Views
                 itemParents[0] = itemTemplate;
                 itemParents[1] = locationTree;
                 itemParents[2] = layout;
-                var itemLoader = new ci();
-                itemLoader.parentValues = itemParents;
-                itemLoader.root = root;
-                ((Xamarin.Forms.Internals.IDataTemplate)itemTemplate).LoadTemplate = itemLoader.LoadDataTemplate;
                 locationTree.ItemTemplate = itemTemplate;
                 layout.Children.Add(locationTree);
 
@@ -115,9 +122,9 @@ namespace BriroVan.Views
                 var cmbRipeat = new SfComboBox();
                 Register("cmbRipeat", cmbRipeat);
                 cmbRipeat.HeightRequest = 40;
-                // Only the repeat combo is disabled when isNotReadonly is false. The other inputs
+                // Only the repeat combo is disabled when IsNotReadonly is false. The other inputs
                 // below have no IsEnabled binding.
-                cmbRipeat.SetBinding(VisualElement.IsEnabledProperty, new Binding("isNotReadonly", source: root));
+                cmbRipeat.SetBinding(VisualElement.IsEnabledProperty, new Binding("IsNotReadonly", source: root));
                 cmbRipeat.TextSize = Device.GetNamedSize(NamedSize.Medium, cmbRipeat);
                 cmbRipeat.DropDownTextSize = Device.GetNamedSize(NamedSize.Small, cmbRipeat);
                 cmbRipeat.SetBinding(SfComboBox.DataSourceProperty, "Recurrence.RepeatValues");

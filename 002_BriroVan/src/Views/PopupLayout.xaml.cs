@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using BriroVan.Core;
 using BriroVan.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

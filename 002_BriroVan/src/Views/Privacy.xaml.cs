@@ -73,7 +73,7 @@ namespace BriroVan.Views
 
                 // Accept is enabled one second after the policy is bound, not at once.
                 await Task.Delay(1000);
-                BtnAccept.IsEnabled = true;
+                BtnAccept.IsVisible = BtnAccept.IsEnabled = true;
             }
             catch (Exception ex)
             {

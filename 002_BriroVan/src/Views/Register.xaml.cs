@@ -30,7 +30,7 @@ namespace BriroVan.Views
             bool answer = await DisplayAlert("Registrazione", "Confermi la registrazione con nome '" + Name.Text +"' e email '" + Email.Text + "' ?", "Sì", "No");
             if (answer)
             {
-                ApiResponse response = await Services.DataStore.Register(this, Name.Text, Email.Text, "---");
+                Models.GeneralResponse response = await Services.DataStore.Register(this, Name.Text, Email.Text, "---");
                 if (response.isOK)
                 {
                     await DisplayAlert("Richiesta di registrazione confermata", "La sua richiesta è stata inoltrata. \r\nAppena confermata la registrazione le sarà inviata una mail di conferma.", "OK");                    
