@@ -4,6 +4,8 @@ using Android.Views;
 using AndroidX.AppCompat.Widget;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BriroVan.OneBookingNavigationPage), typeof(BriroVan.OneBookingNavigationPageRenderer))]
+
 namespace BriroVan
 {
     public class OneBookingNavigationPageRenderer : NavigationPageRenderer

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using BriroVan.Interfaces;
 using Android.Content.PM;
 using Xamarin.Essentials;
-using Android.Text;
 using Android.Content;
 using Android.Graphics;
 

@@ -16,6 +16,7 @@ using BriroVan.Interfaces;
 using Firebase.Iid;
 using Android.Gms.Extensions;
 using Android.Gms.Common;
+using Shiny;
 
 namespace BriroVan.Droid
 {
@@ -71,7 +72,7 @@ namespace BriroVan.Droid
 			// Runs after the await, so the App loads only once the token attempt finishes.
 			LoadApplication(app);
           
-			this.Window.SetStatusBarColor(Color.ParseColor("#e11b2a"));
+			this.Window.SetStatusBarColor(Android.Graphics.Color.ParseColor("#e11b2a"));
 		}
         protected override void OnResume()
         {
