@@ -175,8 +175,9 @@ namespace BriroVan.Models
             }
         }
 
+        bool isNear;
         [IgnoreDataMember]
-        public bool IsNear { get; set; }
+        public bool IsNear { get { return isNear; } set { SetProperty(ref isNear, value); OnPropertyChanged(nameof(CHECKIN_VISIBLE)); } }
         [IgnoreDataMember]
         public bool FLGVIDEO_VISIBLE { get; set; }
         [IgnoreDataMember]

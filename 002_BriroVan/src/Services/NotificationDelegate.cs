@@ -18,6 +18,7 @@ namespace BriroVan.Services
         public static Notification LastNotification;
         public Task OnEntry(NotificationResponse response)
         {
+            LastNotification = response.Notification;
             return Task.CompletedTask;
             
         }
