@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using BriroVan.Services;
+using DorvaLinCommon.Bluetooth;
+using DorvaLinCommon.Models;
+using Firebase.Messaging;
+using Shiny;
+using Shiny.BluetoothLE.Central;
+using Xunit;
+
+namespace BriroVan.Tests
+{
+    /// <summary>The rules the beacon jobs rest on: ScanFilter, local scans over the global list, Cache.</summary>
+    public class BeaconRuleTests
+    {
+        static Peripheral P(string name, Guid uuid = default) => new Peripheral { Name = name, Uuid = uuid };
+        static string[] Names(ObservableList<Peripheral> list) { lock (list) return list.Select(p => p.Name).ToArray(); }
+
+        static void Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 80 && !condition(); i++) Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void ScanFilterMatchesNameRegexGuidsOrExactNamesThenRssi()
+        {
+            var g = Guid.NewGuid();
+            var byName = new ScanFilter { Name = "^BE_", MaxRssi = 70 };
+            Assert.True(byName.Matches(P(" be_room "), -69));
+            Assert.False(byName.Matches(P("BE_ROOM"), -70));
+            Assert.False(byName.Matches(P("XBE_ROOM")));
+            Assert.True(new ScanFilter { Name = "ROOM" }.Matches(P("BE_ROOM1")));
+            Assert.True(new ScanFilter(true).Matches(P("x")));
+            Assert.False(new ScanFilter().Matches(P("x")));
+            Assert.True(new ScanFilter { Guids = new[] { g } }.Matches(P("x", g), -99));
+            Assert.False(new ScanFilter { Guids = new[] { g } }.Matches(P("x", Guid.NewGuid())));
+            Assert.True(new ScanFilter { ExactNames = new[] { "BE_A" } }.Matches(P("BE_A ")));
+            Assert.False(new ScanFilter { ExactNames = new[] { "BE_A" } }.Matches(P("BE_AB")));
+        }
+
+        [Fact]
+        public void LocalScansFollowTheGlobalListThroughTheirOwnFilter()
+        {
+            if (ShinyBLE.Central == null) ShinyHost.Init(new BriroVanShinyStartup());
+            var all = new ObservableList<Peripheral>();
+            var roomA = new ObservableList<Peripheral>();
+            var seen = new List<string>();
+            BleRadio.Put("BE_A", -60);
+            BleRadio.Put("BE_B", -60);
+            try
+            {
+                Assert.True(BlueTooth.StartGlobalScan("^BE_", 100, 2, "*,FAKE"));
+                Assert.True(BlueTooth.StartScan("all", new ScanFilter(true), all));
+                Assert.Equal(new[] { "FAKE" }, Names(all));
+                Until(() => Names(all).Length == 3);
+
+                // Filled at once from the global list; the local RSSI limit is not applied to it; the
+                // emulated names are added whatever the filter.
+                Assert.True(BlueTooth.StartScan("a", new ScanFilter { Name = "^BE_A$", MaxRssi = 10 }, roomA, (p, added) => { lock (seen) seen.Add((added ? "+" : "-") + p.Name); }));
+                Assert.Equal(new[] { "BE_A", "FAKE" }, Names(roomA));
+                BleRadio.Take("BE_A");
+                Until(() => !Names(roomA).Contains("BE_A"));
+                Assert.Equal(new[] { "+BE_A", "+FAKE", "-BE_A" }, seen);
+
+                BlueTooth.StopScan("a");
+                Assert.True(BlueTooth.IsGlobal);
+                BleRadio.Put("BE_A", -60);
+                Until(() => Names(all).Contains("BE_A"));
+                Assert.Equal(new[] { "FAKE" }, Names(roomA));
+            }
+            finally
+            {
+                BlueTooth.StopGlobalScan();
+                BleRadio.Take("BE_A");
+                BleRadio.Take("BE_B");
+            }
+        }
+
+        [Fact]
+        public void CacheLoadsEachKeyOnceAndKeepsNoNull()
+        {
+            int calls = 0;
+            var cache = new Cache<string, string>(async k => { calls++; await Task.Yield(); return k == "none" ? null : k.ToUpper(); });
+            Assert.Equal("A", cache["a"]);
+            Assert.Equal("A", cache["a"]);
+            Assert.Null(cache["none"]);
+            Assert.Null(cache["none"]);
+            Assert.Equal((3, 1), (calls, cache.Count));
+            cache.Clear();
+            Assert.Equal("A", cache["a"]);
+            Assert.Equal(4, calls);
+        }
+    }
+
+    /// <summary>Rules that need the signed-in app: BeaconRoomCache and FireBaseMessagingSvc's message filter.</summary>
+    public class SignedInRuleTests : PhoneTest
+    {
+        [Fact]
+        public void BeaconRoomCacheAsksTheServerOncePerBeaconUntilCleared()
+        {
+            StartSignedIn();
+            Assert.Equal("Sala Puccini", Assert.Single(BeaconRoomCache.Get("BE_PUCCINI")).RESOURCENAME);
+            Server.Store.Res("R3").BTH_TEXT = "BE_ALTRO";
+            Assert.Single(BeaconRoomCache.Get("BE_PUCCINI"));
+            BeaconRoomCache.Clear();
+            Assert.Empty(BeaconRoomCache.Get("BE_PUCCINI"));
+        }
+
+        [Fact]
+        public void PushForThisServerAndSignedInUserBecomesANotificationWithTitleAndBody()
+        {
+            StartSignedIn();
+            ShinyNotifications.Tray.Clear();
+            var svc = new FireBaseMessagingSvc();
+            string Send(string text, string server = null, string user = Mario)
+            {
+                ShinyNotifications.Tray.Clear();
+                svc.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["server"] = server ?? Server.Url, ["user"] = user, ["text"] = text, ["uniqueid"] = "B1" }));
+                var n = ShinyNotifications.Tray.SingleOrDefault();
+                return n == null ? null : n.Title + "/" + n.Message;
+            }
+            try
+            {
+                Assert.Equal("Titolo/Corpo", Send("Titolo|Corpo"));
+                Assert.Equal("B1", NotificationDelegate.LastNotification.Payload["uniqueid"]);
+                Assert.Equal("/Solo corpo", Send("Solo corpo"));
+                Assert.Equal("A/B", Send("A|B|C"));
+                Assert.Null(Send("x", server: "http://altro.example"));
+                Assert.Null(Send("x", user: Anna));
+                App.Current.LoggedIn = false;
+                Assert.Null(Send("x"));
+            }
+            finally
+            {
+                NotificationDelegate.SetLastNotification(null);
+                ShinyNotifications.Tray.Clear();
+            }
+        }
+    }
+}
