@@ -298,8 +298,9 @@ namespace BriroVan
             if (Properties.TryGetValue("password", out var password))
                 Password = (password as string).Decrypt();
 
-            // This runs on every launch and overwrites any server value stored earlier.
-            WebServer = "booking.example";
+            // The built-in server is only the default when no server is stored.
+            if (string.IsNullOrEmpty(WebServer))
+                WebServer = "booking.example";
 
             // Settings are loaded before the login page is created so that the page can read them.
             MainPage = new Views.Login(false);
