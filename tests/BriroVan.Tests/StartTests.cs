@@ -13,9 +13,9 @@ namespace BriroVan.Tests
             SignIn(remember: true);
             Assert.Contains("Tabs:", Screen);
 
+            // The kept server and remembered credentials sign in again by themselves (J4).
             Restart();
-            Assert.Contains("== [Login] ==", Screen);
-            Assert.Contains($"Entry \"{Mario}\"", Screen);
+            Assert.Contains("Tabs:", Screen);
         }
     }
 }
