@@ -25,6 +25,7 @@ namespace BriroVan.Tests
         public void J1_StartConnectsToTheStoredServerAndAFailureAlerts()
         {
             StartApp();
+            Assert.Contains("== [Login] ==", Screen);
             Assert.Contains("Alert", Screen);   // the built-in server name does not answer
             ConnectToServer();
             Restart();
