@@ -26,7 +26,7 @@ namespace BriroVan.ViewModels
                 {
                     var resource = e as ResourceItemList;
                     if (resource.RESOURCE_KIND != "PARK")
-                        await App.PushAsync(new BookingStepOne(resource.DESCRIPTION, resource.ROOMTYPE, resource.RESOURCES_CLASS, resource.RESOURCEID, null));
+                        await App.PushAsync(new BookingStepOne(resource.RESOURCE_KIND, resource.ROOMTYPE, resource.RESOURCES_CLASS, resource.RESOURCEID, null));
                     else
                         await App.PushAsync(new BookingPark(resource.NODE_ID, null));
                 });

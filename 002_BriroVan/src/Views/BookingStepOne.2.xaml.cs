@@ -102,6 +102,8 @@ namespace BriroVan.Views
             double smallSize = Device.GetNamedSize(NamedSize.Small, typeof(Label));
 
             page = this;
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, new Xamarin.Forms.Internals.NameScope());
+            Xamarin.Forms.Internals.NameScope.GetNameScope(this).RegisterName("page", page);
             Title = "Nuova Prenotazione";
 
             rowStartDate = new RowDefinition { Height = 80 };

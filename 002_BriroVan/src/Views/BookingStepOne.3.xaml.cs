@@ -76,7 +76,7 @@ namespace BriroVan.Views
 			{
 				LineBreakMode = LineBreakMode.NoWrap,
 				VerticalOptions = LayoutOptions.Center,
-				FontFamily = (string)titleFont,
+				FontFamily = (OnPlatform<string>)titleFont,
 				FontAttributes = FontAttributes.Bold,
 				TextColor = textColor,
 				FontSize = isAndroid ? 18d : 14d

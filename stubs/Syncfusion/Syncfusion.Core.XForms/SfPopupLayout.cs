@@ -4,7 +4,7 @@
 // ContentProperty, IsOpen, Show, Dismiss, Closed and PopupView's AcceptCommand, AppearanceMode,
 // ContentTemplate, WidthRequest, HeightRequest, and PopupLayout.2.xaml.cs binds HeaderTitle). It shows its
 // Content; while open it shows the PopupView instead: HeaderTitle, the content made from ContentTemplate
-// and an "OK" button, plus "Annulla" in TwoButton mode.
+// (anew at each opening) and an "OK" button, plus "Annulla" in TwoButton mode.
 // OK runs AcceptCommand and closes; Annulla closes; closing raises Closed.
 using System;
 using System.Windows.Input;
@@ -180,11 +180,11 @@ namespace Syncfusion.XForms.PopupLayout
             header.IsVisible = !string.IsNullOrEmpty(HeaderTitle);
         }
 
-        // The template's content is made the first time the popup opens (and again after a new
-        // ContentTemplate); it then keeps its state, which follows its bindings.
+        // The template's content is made anew each time the popup opens, so it shows the state its
+        // bindings hold at that moment.
         internal void Prepare()
         {
-            if (body.Content != null || ContentTemplate == null)
+            if (ContentTemplate == null)
             {
                 return;
             }
