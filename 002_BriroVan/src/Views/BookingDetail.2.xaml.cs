@@ -57,7 +57,7 @@ namespace BriroVan.Views
             NavigationPage.SetHasBackButton(this, true);
             NavigationPage.SetHasNavigationBar(this, true);
 
-            string arialBd = (string)Application.Current.Resources["ArialBdFont"];
+            string arialBd = (OnPlatform<string>)Application.Current.Resources["ArialBdFont"];
             double testoMedio = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
             Color coloreRisorsa = Color.FromHex("#003F72");
             Color coloreTesto = Color.FromHex("#4D4F53");
