@@ -199,7 +199,7 @@ namespace Android.Device
 		{
 			if (e is VisualElement ve)
 			{
-				if (!ve.IsVisible)
+				if (!ve.IsVisible || InZeroRow(ve))
 					return;
 				enabled = enabled && ve.IsEnabled;
 			}
@@ -272,6 +272,15 @@ namespace Android.Device
 			}
 			foreach (var child in Children(e))
 				Walk(w, child, depth, enabled);
+		}
+
+		/// <summary>A grid child whose only row has an absolute height of 0 takes no room: Android shows nothing of it.</summary>
+		static bool InZeroRow(VisualElement v)
+		{
+			if (!(v.Parent is Grid g) || Grid.GetRowSpan(v) != 1 || Grid.GetRow(v) >= g.RowDefinitions.Count)
+				return false;
+			var h = g.RowDefinitions[Grid.GetRow(v)].Height;
+			return h.IsAbsolute && h.Value == 0;
 		}
 
 		static IEnumerable<Element> Children(Element e)
