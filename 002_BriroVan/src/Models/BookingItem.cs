@@ -176,7 +176,8 @@ namespace BriroVan.Models
         }
 
         [IgnoreDataMember]
-        public bool IsNear { get; set; }
+        public bool IsNear { get { return isNear; } set { isNear = value; OnPropertyChanged(); OnPropertyChanged("CHECKIN_VISIBLE"); } }
+        bool isNear;
         [IgnoreDataMember]
         public bool FLGVIDEO_VISIBLE { get; set; }
         [IgnoreDataMember]
