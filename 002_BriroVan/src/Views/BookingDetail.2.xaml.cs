@@ -57,7 +57,7 @@ namespace BriroVan.Views
             NavigationPage.SetHasBackButton(this, true);
             NavigationPage.SetHasNavigationBar(this, true);
 
-            string arialBd = (string)Application.Current.Resources["ArialBdFont"];
+            string arialBd = (OnPlatform<string>)Application.Current.Resources["ArialBdFont"];
             double testoMedio = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
             Color coloreRisorsa = Color.FromHex("#003F72");
             Color coloreTesto = Color.FromHex("#4D4F53");
@@ -342,6 +342,12 @@ namespace BriroVan.Views
             };
             stackPartecipantiServizi.SetBinding(VisualElement.IsVisibleProperty, "Item.FLGATTENDEES_VISIBLE");
 
+            // Domotica e conferenza, durante la prenotazione
+            var rigaDomotica = CreaRigaLink("Comandi sala", ManageDomotica);
+            rigaDomotica.SetBinding(VisualElement.IsVisibleProperty, "Item.DOMOTICA_VISIBLE");
+            var rigaConferenza = CreaRigaLink("Chiamata in conferenza", ManageConference);
+            rigaConferenza.SetBinding(VisualElement.IsVisibleProperty, "Item.CONFERENCE_VISIBLE");
+
             var scroll = new ScrollView
             {
                 Orientation = ScrollOrientation.Vertical,
@@ -354,7 +360,7 @@ namespace BriroVan.Views
                         new StackLayout
                         {
                             Padding = new Thickness(10, 5, 10, 5),
-                            Children = { gridDettaglio, stackPartecipantiServizi }
+                            Children = { gridDettaglio, stackPartecipantiServizi, rigaDomotica, rigaConferenza }
                         }
                     }
                 }

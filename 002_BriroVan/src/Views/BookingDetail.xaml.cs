@@ -148,6 +148,16 @@ namespace BriroVan.Views
         }
 
 
+        public async void ManageDomotica(object sender, EventArgs e)
+        {
+            await App.PushAsync(new Domotica(viewModel.Item.RESOURCEID));
+        }
+
+        public async void ManageConference(object sender, EventArgs e)
+        {
+            await App.PushAsync(new Conference(viewModel.Item.UNIQUEID));
+        }
+
         async void Delete(object sender, EventArgs e)
         {
             try
@@ -235,7 +245,7 @@ namespace BriroVan.Views
                 }
                 else
                 {
-                    var nextSlot = (from s in  await DataStore.GetPoolTimeSlotsAsync(this, viewModel.Item.POOL, viewModel.Item.RESOURCEID, viewModel.Item.StartDateOnly)
+                    var nextSlot = (from s in  await DataStore.GetPoolTimeSlotsAsync(this, viewModel.Item.NODE_ID, viewModel.Item.RESOURCEID, viewModel.Item.StartDateOnly)
                                    where s.Start > viewModel.Item.StartTime
                                    orderby s.Start
                                    select s).FirstOrDefault();
