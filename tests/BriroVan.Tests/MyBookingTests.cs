@@ -9,11 +9,11 @@ using Xunit;
 
 namespace BriroVan.Tests
 {
-    /// <summary>"La mia agenda" and what the booking detail does with one booking (J9–J18, J41, J42).</summary>
-    public class MyBookingTests : PhoneTest
+    /// <summary>Bookings put straight into the server stand-in, and taps on the cards and link rows that show them.</summary>
+    public abstract class BookingPhoneTest : PhoneTest
     {
-        static readonly DateTime Day = DateTime.Today.AddDays(2).AddHours(9);
-        const string Rec = "{\"Repeat\":\"day\",\"RepeatEvery\":1,\"WeekDays\":0,\"Ends\":\"after\",\"EndsAfter\":3,\"EndsOn\":\"2030-01-01T00:00:00\"}";
+        protected static readonly DateTime Day = DateTime.Today.AddDays(2).AddHours(9);
+        protected const string Rec = "{\"Repeat\":\"day\",\"RepeatEvery\":1,\"WeekDays\":0,\"Ends\":\"after\",\"EndsAfter\":3,\"EndsOn\":\"2030-01-01T00:00:00\"}";
 
         protected Booking Book(string res, DateTime start, DateTime end, string subject, string owner = Mario)
         {
@@ -52,7 +52,11 @@ namespace BriroVan.Tests
         }
 
         protected string Answer(string button) => Do("answer " + button);
+    }
 
+    /// <summary>"La mia agenda" and what the booking detail does with one booking (J9–J18, J41, J42).</summary>
+    public class MyBookingTests : BookingPhoneTest
+    {
         [Fact]
         public void J9_ListsMyBookingsByDayAndReloadsOnPull()
         {
