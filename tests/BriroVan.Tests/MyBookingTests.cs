@@ -97,13 +97,17 @@ namespace BriroVan.Tests
             TapArea("Colloquio");
             Assert.DoesNotContain("CHECK-IN", Screen);
             Do("beacon BE_ROSSINI -60");
-            Do("wait 3000");
-            Tap("CHECK-IN");
-            Answer("=1111");
-            Assert.Contains("WRONG PIN", Screen);
-            Answer("=4821");
-            Assert.Contains("Check-in eseguito!", Screen);
-            Answer("OK");
+            try
+            {
+                Do("wait 3000");
+                Tap("CHECK-IN");
+                Answer("=1111");
+                Assert.Contains("WRONG PIN", Screen);
+                Answer("=4821");
+                Assert.Contains("Check-in eseguito!", Screen);
+                Answer("OK");
+            }
+            finally { Shiny.BluetoothLE.Central.BleRadio.Take("BE_ROSSINI"); }
             Assert.True(b.CheckedIn);
             Assert.DoesNotContain("CHECK-IN", Screen);
         }
