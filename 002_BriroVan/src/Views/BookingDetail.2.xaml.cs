@@ -342,6 +342,12 @@ namespace BriroVan.Views
             };
             stackPartecipantiServizi.SetBinding(VisualElement.IsVisibleProperty, "Item.FLGATTENDEES_VISIBLE");
 
+            // Domotica e conferenza, durante la prenotazione
+            var rigaDomotica = CreaRigaLink("Comandi sala", ManageDomotica);
+            rigaDomotica.SetBinding(VisualElement.IsVisibleProperty, "Item.DOMOTICA_VISIBLE");
+            var rigaConferenza = CreaRigaLink("Chiamata in conferenza", ManageConference);
+            rigaConferenza.SetBinding(VisualElement.IsVisibleProperty, "Item.CONFERENCE_VISIBLE");
+
             var scroll = new ScrollView
             {
                 Orientation = ScrollOrientation.Vertical,
@@ -354,7 +360,7 @@ namespace BriroVan.Views
                         new StackLayout
                         {
                             Padding = new Thickness(10, 5, 10, 5),
-                            Children = { gridDettaglio, stackPartecipantiServizi }
+                            Children = { gridDettaglio, stackPartecipantiServizi, rigaDomotica, rigaConferenza }
                         }
                     }
                 }
