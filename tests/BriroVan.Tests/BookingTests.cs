@@ -329,7 +329,7 @@ namespace BriroVan.Tests
         }
     }
 
-    public class BookingRuleTests
+    public class NewBookingRuleTests
     {
         [Fact]
         public void RecurrenceTextAndDataForEachRepeatKind()
