@@ -39,6 +39,9 @@ namespace Android.Device
 
 		public override void OperationStarted() => Interlocked.Increment(ref pending);
 
+		/// <summary>A new start of the app: what the previous one left waiting is not its work.</summary>
+		public void ForgetPending() => Volatile.Write(ref pending, 0);
+
 		public override void OperationCompleted()
 		{
 			Interlocked.Decrement(ref pending);

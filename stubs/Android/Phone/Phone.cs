@@ -98,6 +98,7 @@ namespace Android.Device
 					shown = new List<Page>();
 					lock (dialogs)
 						dialogs.Clear();
+					looper.ForgetPending();
 				}
 				DataFolder = Path.GetFullPath(dataFolder ?? DefaultDataFolder);
 				Directory.CreateDirectory(FilesFolder);
