@@ -5,7 +5,6 @@
 // before the source arrives is the default: whenever there is a source and no selected item (also when a
 // binding brings a null), that item is selected, and a two-way binding passes it on to the model.
 using System.Collections;
-using System.Collections.Generic;
 using Xamarin.Forms;
 
 namespace Syncfusion.XForms.ComboBox
@@ -20,15 +19,14 @@ namespace Syncfusion.XForms.ComboBox
             nameof(SelectedItem), typeof(object), typeof(SfComboBox), null,
             propertyChanged: (b, o, n) => ((SfComboBox)b).OnSelectedItemChanged());
 
-        readonly Picker picker;
+        readonly ItemPicker picker;
         string displayMemberPath;
         int defaultIndex = -1;
-        bool syncing;
 
         public SfComboBox()
         {
-            picker = new Picker();
-            picker.SelectedIndexChanged += Picker_SelectedIndexChanged;
+            picker = new ItemPicker();
+            picker.Picked += item => SelectedItem = item;
             Content = picker;
         }
 
@@ -81,16 +79,7 @@ namespace Syncfusion.XForms.ComboBox
 
         void OnDataSourceChanged()
         {
-            var source = DataSource;
-            syncing = true;
-            try
-            {
-                picker.ItemsSource = source == null ? null : source as IList ?? new List<object>(EnumerateAll(source));
-            }
-            finally
-            {
-                syncing = false;
-            }
+            picker.SetSource(DataSource);
             OnSelectedItemChanged();
         }
 
@@ -102,38 +91,7 @@ namespace Syncfusion.XForms.ComboBox
                 SelectedItem = items[defaultIndex];
                 return;
             }
-            ShowSelected();
-        }
-
-        static IEnumerable<object> EnumerateAll(IEnumerable source)
-        {
-            foreach (var item in source)
-            {
-                yield return item;
-            }
-        }
-
-        void ShowSelected()
-        {
-            var items = picker.ItemsSource;
-            syncing = true;
-            try
-            {
-                picker.SelectedIndex = items == null || SelectedItem == null ? -1 : items.IndexOf(SelectedItem);
-            }
-            finally
-            {
-                syncing = false;
-            }
-        }
-
-        void Picker_SelectedIndexChanged(object sender, System.EventArgs e)
-        {
-            if (syncing || picker.SelectedIndex < 0)
-            {
-                return;
-            }
-            SelectedItem = picker.ItemsSource[picker.SelectedIndex];
+            picker.Show(SelectedItem);
         }
     }
 }

@@ -5,7 +5,7 @@
 // a plain Xamarin.Forms Picker over ItemsSource and, with ShowFooter, the FooterView. The picked item is
 // kept in SelectedItem.
 using System.Collections;
-using System.Collections.Generic;
+using Syncfusion.XForms;
 using Xamarin.Forms;
 
 namespace Syncfusion.SfPicker.XForms
@@ -23,23 +23,22 @@ namespace Syncfusion.SfPicker.XForms
 
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(
             nameof(SelectedItem), typeof(object), typeof(SfPicker), null,
-            propertyChanged: (b, o, n) => ((SfPicker)b).ShowSelected());
+            propertyChanged: (b, o, n) => ((SfPicker)b).picker.Show(n));
 
         public static readonly BindableProperty IsOpenProperty = BindableProperty.Create(
             nameof(IsOpen), typeof(bool), typeof(SfPicker), false,
             propertyChanged: (b, o, n) => ((SfPicker)b).UpdateVisibility());
 
         readonly Label header;
-        readonly Picker picker;
+        readonly ItemPicker picker;
         readonly ContentView footerHost;
         readonly StackLayout dialog;
-        bool syncing;
 
         public SfPicker()
         {
             header = new Label { IsVisible = false };
-            picker = new Picker();
-            picker.SelectedIndexChanged += Picker_SelectedIndexChanged;
+            picker = new ItemPicker();
+            picker.Picked += item => SelectedItem = item;
             footerHost = new ContentView { IsVisible = false };
             dialog = new StackLayout { Children = { header, picker, footerHost }, IsVisible = false };
             Content = dialog;
@@ -124,48 +123,8 @@ namespace Syncfusion.SfPicker.XForms
 
         void OnItemsSourceChanged()
         {
-            var source = ItemsSource as IEnumerable;
-            syncing = true;
-            try
-            {
-                picker.ItemsSource = source == null ? null : source as IList ?? new List<object>(Enumerate(source));
-            }
-            finally
-            {
-                syncing = false;
-            }
-            ShowSelected();
-        }
-
-        static IEnumerable<object> Enumerate(IEnumerable source)
-        {
-            foreach (var item in source)
-            {
-                yield return item;
-            }
-        }
-
-        void ShowSelected()
-        {
-            var items = picker.ItemsSource;
-            syncing = true;
-            try
-            {
-                picker.SelectedIndex = items == null || SelectedItem == null ? -1 : items.IndexOf(SelectedItem);
-            }
-            finally
-            {
-                syncing = false;
-            }
-        }
-
-        void Picker_SelectedIndexChanged(object sender, System.EventArgs e)
-        {
-            if (syncing || picker.SelectedIndex < 0)
-            {
-                return;
-            }
-            SelectedItem = picker.ItemsSource[picker.SelectedIndex];
+            picker.SetSource(ItemsSource as IEnumerable);
+            picker.Show(SelectedItem);
         }
     }
 }
