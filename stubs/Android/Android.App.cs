@@ -17,8 +17,6 @@ namespace Android.App
 	{
 		public bool Debuggable { get; set; }
 		public bool UsesCleartextTraffic { get; set; }
-		public string Label { get; set; }
-		public string Icon { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -30,14 +28,11 @@ namespace Android.App
 		public string Theme { get; set; }
 		public ConfigChanges ConfigurationChanges { get; set; }
 		public ScreenOrientation ScreenOrientation { get; set; }
-		public bool MainLauncher { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ServiceAttribute : Attribute
 	{
-		public string Name { get; set; }
-		public bool Exported { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
