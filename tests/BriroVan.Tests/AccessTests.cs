@@ -134,6 +134,7 @@ namespace BriroVan.Tests
             Tap("Impostazioni");
             Do($"tap {N("tap area")}");
             Assert.Contains("WebView \"Informativa sul trattamento", Screen);
+            Assert.DoesNotContain("Accetto", Do("wait 1200"));
         }
 
         [Fact]

@@ -73,7 +73,9 @@ namespace BriroVan.Views
 
                 // Accept is enabled one second after the policy is bound, not at once.
                 await Task.Delay(1000);
-                BtnAccept.IsVisible = BtnAccept.IsEnabled = true;
+                BtnAccept.IsEnabled = true;
+                // Shown only where the policy must be accepted: the modal page opened after login.
+                BtnAccept.IsVisible = Navigation.ModalStack.Contains(this);
             }
             catch (Exception ex)
             {
