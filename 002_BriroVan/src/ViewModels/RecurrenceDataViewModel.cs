@@ -71,7 +71,16 @@ namespace BriroVan.ViewModels
 			public static KeyValueItem Empty => new KeyValueItem("", "");
 		}
 
-		public DateTime EndsOn { get; set; } = DateTime.Today;
+		DateTime endson = DateTime.Today;
+		public DateTime EndsOn
+		{
+			get => endson;
+			set
+			{
+				SetProperty(ref endson, value);
+				OnTextChanged();
+			}
+		}
 
 		KeyValueItem repeat, ends, month, month2, year, year2, year3;
 		/// <summary>

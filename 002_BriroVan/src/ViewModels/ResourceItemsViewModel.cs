@@ -109,7 +109,10 @@ namespace BriroVan.ViewModels
                         else if (listed != null)
                         {
                             if (listed.IsFavourite)
+                            {
                                 listed.IsNear = false;
+                                Items[Items.IndexOf(listed)] = listed;
+                            }
                             else
                                 Items.Remove(listed);
                         }

@@ -164,6 +164,7 @@ namespace BriroVan.Views
                         viewModel.AcceptedFindLocations.Add(item);
                     }
                     viewModel.FindLocationsTxtUpdated();
+                    popup.Accepted = false;
                     await RefreshItemsAsync();
                 }
                 else

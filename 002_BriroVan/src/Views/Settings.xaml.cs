@@ -33,6 +33,11 @@ namespace BriroVan.Views
                 App.Current.RememberLogin = remember.IsToggled;
                 if (!Init)
                 {
+                    if (remember.IsToggled)
+                    {
+                        App.Current.Properties["user"] = Encription.Encrypt(App.Current.User);
+                        App.Current.Properties["password"] = Encription.Encrypt(App.Current.Password);
+                    }
                     App.Current.SavePropertiesAsync();
                     DisplayAlert("Info", "Impostazione salvata", "OK");
                 }
