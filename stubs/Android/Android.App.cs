@@ -89,8 +89,6 @@ namespace Android.App
 		/// <summary>Closes this activity and the ones below it: the app is gone from the screen.</summary>
 		public void FinishAffinity() => Phone.Finish(this);
 
-		public void RunOnUiThread(Action action) => Phone.Post(action);
-
 		internal void PerformCreate(Bundle b) => OnCreate(b);
 		internal void PerformStart() => OnStart();
 		internal void PerformRestart() => OnRestart();
@@ -247,9 +245,6 @@ namespace Android.Views
 
 		public ViewGroup(Context context) : base(context) { }
 
-		public int ChildCount => children.Count;
-		public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-
 		public event EventHandler<ChildViewAddedEventArgs> ChildViewAdded;
 
 		public virtual void AddView(View child)
@@ -272,9 +267,7 @@ namespace Android.Views
 
 	public class Window : Java.Lang.Object
 	{
-		/// <summary>The status bar colour the app chose.</summary>
-		internal Android.Graphics.Color? StatusBarColor { get; private set; }
-
-		public void SetStatusBarColor(Android.Graphics.Color color) => StatusBarColor = color;
+		/// <summary>The text-mode screen has no status bar to colour.</summary>
+		public void SetStatusBarColor(Android.Graphics.Color color) { }
 	}
 }

@@ -79,10 +79,7 @@ namespace Android.Gms.Tasks
 			new System.Threading.Tasks.TaskCompletionSource<object>(System.Threading.Tasks.TaskCreationOptions.RunContinuationsAsynchronously);
 
 		internal void Complete(object result) => tcs.TrySetResult(result);
-		internal void Fail(Exception e) => tcs.TrySetException(e);
 		internal System.Threading.Tasks.Task<object> Inner => tcs.Task;
-
-		public bool IsComplete => tcs.Task.IsCompleted;
 	}
 }
 
@@ -103,7 +100,6 @@ namespace Android.Gms.Common
 	public static class ConnectionResult
 	{
 		public const int Success = 0;
-		public const int ServiceMissing = 1;
 	}
 
 	public sealed class GoogleApiAvailability : Java.Lang.Object

@@ -23,11 +23,8 @@ namespace Shiny
 
 	public static class AndroidShinyHost
 	{
-		/// <summary>The last permission answer the activity passed on (Shiny's own requests wait on it).</summary>
-		public static (int RequestCode, string[] Permissions, Permission[] Results)? LastPermissionResult { get; private set; }
-
-		public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
-			=> LastPermissionResult = (requestCode, permissions, grantResults);
+		/// <summary>The activity passes the permission answers on; the device has granted them already.</summary>
+		public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 	}
 
 	public static class ShinyActivityExtensions

@@ -19,7 +19,7 @@ public sealed partial class Server
 		var o = new JsonObject
 		{
 			["RESOURCEID"] = b.RESOURCEID, ["COMPANYID"] = b.COMPANYID, ["UNIQUEID"] = b.UNIQUEID, ["RESOURCENAME"] = r.RESOURCENAME, ["ROOMTYPE"] = r.ROOMTYPE,
-			["PIN"] = Attends(b, c.Me) ? r.PIN : null, ["FLG_PIN_MAIL"] = r.FLG_PIN_MAIL, ["FLG_CONFIRM_STATUS"] = "1",
+			["PIN"] = Attends(b, c.Me) ? r.PIN : null, ["FLG_PIN_MAIL"] = r.FLG_PIN_MAIL, ["FLG_CONFIRM_STATUS"] = b.FLG_CONFIRM_STATUS,
 			["STARTDATE"] = F(b.Start), ["ENDDATE"] = F(b.End), ["FLAG_CORRENTE"] = S.Current(b) ? "1" : "0",
 			["EVENT_EMAIL"] = owner?.EMAIL, ["USERID"] = b.OWNERID, ["USER_DESC"] = owner?.RAG_SOC ?? b.OWNERID, ["OWNERID"] = b.OWNERID, ["OWNER_ATENDEE"] = owner?.EMAIL,
 			["RESOURCE_LOCATION"] = S.Location(r), ["LIVELLO_ACCESSO"] = "1", ["CHECK_IN_STATUS"] = b.CheckedIn ? "1" : "0",

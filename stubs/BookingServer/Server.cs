@@ -1,6 +1,6 @@
 // Stand-in for the One Booking web service ("/wsmobile/api/login" and "/wsmobile/api/mobile/v1/{service}")
 // that the app reaches through Services/RestAPI.cs, DataStore.cs, Actions.cs and the Privacy page.
-// Every answer is computed from the in-memory Store and the request; wire shapes follow jobs.md §1 and §3.
+// Every answer is computed from the in-memory Store and the request, in the wire shapes that RestAPI reads.
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
@@ -49,7 +49,6 @@ public sealed partial class Server : IDisposable, IAsyncDisposable
 		app.UseRouting();
 		app.MapPost("/wsmobile/api/login", ctx => s.Handle(ctx, "login", log));
 		app.MapPost("/wsmobile/api/mobile/v1/{service}", ctx => s.Handle(ctx, (string)ctx.Request.RouteValues["service"], log));
-		app.MapGet("/", () => Results.Text("One Booking server stand-in: POST /wsmobile/api/login, /wsmobile/api/mobile/v1/{service}\n"));
 		if (log) app.Lifetime.ApplicationStarted.Register(() => Console.WriteLine("BookingServer listening on " + string.Join(", ", app.Urls) + "; seed users: " + string.Join(", ", s.Store.Data.Users.Select(u => u.USER + "/" + u.Password))));
 		return s;
 	}
@@ -116,7 +115,7 @@ public sealed partial class Server : IDisposable, IAsyncDisposable
 		["CheckProductLicense"] = c => G("Licenza non disponibile per il prodotto '" + c["productname"] + "'"),
 	};
 
-	// ------------------------------------------------------------------ reply shapes (jobs.md §1)
+	// ------------------------------------------------------------------ reply shapes (as RestAPI's readers take them)
 
 	static readonly JsonSerializerOptions Out = new() { PropertyNamingPolicy = null, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 	static IResult Json(JsonNode n, int status = 200) => Results.Content(n.ToJsonString(Out), "application/json; charset=utf-8", Encoding.UTF8, status);
@@ -126,8 +125,9 @@ public sealed partial class Server : IDisposable, IAsyncDisposable
 	static IResult S0(JsonObject o) => L(new[] { o });
 	/// <summary>S1: [{"response":{...}}]</summary>
 	static IResult S1(JsonObject o, int status = 200) => Json(new JsonArray(new JsonObject { ["response"] = o }), status);
-	/// <summary>E1: [{"error":{"response":"KO","error":"msg"}}] with a status other than 200 (never 401).</summary>
-	static IResult E1(int status, string msg) => Json(new JsonArray(new JsonObject { ["error"] = new JsonObject { ["response"] = "KO", ["error"] = msg } }), status);
+	/// <summary>E1: [{"error":{"response":"msg","error":"msg"}}] with a status other than 200 (never 401); the app shows
+	/// response as the reason of a refused extend.</summary>
+	static IResult E1(int status, string msg) => Json(new JsonArray(new JsonObject { ["error"] = new JsonObject { ["response"] = msg, ["error"] = msg } }), status);
 	/// <summary>G: [{"response":"OK"}] or [{"response":"KO","error":"msg"}]</summary>
 	static IResult G(string error = null) => Json(new JsonArray(error == null ? new JsonObject { ["response"] = "OK" } : new JsonObject { ["response"] = "KO", ["error"] = error }));
 	/// <summary>The nested editbooking/calendarbooking2 success: [{"response":{"response":"OK","Start":..,"End":..}}]</summary>

@@ -31,14 +31,13 @@ public class Resource
 	public List<Slot> Slots;
 	public List<Cmd> Commands = new();
 	public bool IsPool => Slots != null && Slots.Count > 0;
-	public bool IsPark => RESOURCE_KIND == "PARK";
 	// A pool's NODE_ID is the pool itself (an int id); a room's NODE_ID is its site node.
 	public string NODE_ID => IsPool ? RESOURCEID : SITE;
 }
 
 public class Contact { public string OWNERID, CONTATCSID, FULLNAME, EMAILS, SIPADDRESS, ORIGIN; }
 
-public class SeedBooking { public string RESOURCEID, OWNERID, SUBJECT, POOL, START, END; public int DAY; public bool CHECKEDIN; }
+public class SeedBooking { public string RESOURCEID, OWNERID, SUBJECT, POOL, START, END, FLG_CONFIRM_STATUS = "1"; public int DAY; public bool CHECKEDIN; }
 
 public class Settings
 {
@@ -63,7 +62,7 @@ public class Seed
 
 public class Booking
 {
-	public string UNIQUEID, MASTER_UNIQUEID, RESOURCEID, OWNERID, COMPANYID, SUBJECT = "", DESCRIPTION = "", POOL;
+	public string UNIQUEID, MASTER_UNIQUEID, RESOURCEID, OWNERID, COMPANYID, SUBJECT = "", DESCRIPTION = "", POOL, FLG_CONFIRM_STATUS = "1";
 	public DateTime Start, End;
 	public DateTime? CheckInAt;
 	public int PARTICIPANTS;
@@ -72,7 +71,6 @@ public class Booking
 	public JsonObject Recurrence;
 	public bool CheckedIn => CheckInAt != null;
 	public bool Overlaps(DateTime s, DateTime e) => Start < e && s < End;
-	public Booking Copy() { var b = (Booking)MemberwiseClone(); b.Attendees = Attendees.Select(a => (JsonObject)a.DeepClone()).ToList(); b.Services = Services.Select(a => (JsonObject)a.DeepClone()).ToList(); return b; }
 }
 
 public class Session { public User User; public DateTime Expires; }
@@ -100,7 +98,7 @@ public class Store
 		{
 			var r = s.Res(sb.RESOURCEID);
 			var day = DateTime.Today.AddDays(sb.DAY);
-			var b = new Booking { UNIQUEID = s.NewId(), RESOURCEID = r.RESOURCEID, OWNERID = sb.OWNERID, COMPANYID = s.Data.Company.COD_AZIENDA, SUBJECT = sb.SUBJECT ?? "", POOL = sb.POOL, PARTICIPANTS = r.CAPACITY_MAX };
+			var b = new Booking { UNIQUEID = s.NewId(), RESOURCEID = r.RESOURCEID, OWNERID = sb.OWNERID, COMPANYID = s.Data.Company.COD_AZIENDA, SUBJECT = sb.SUBJECT ?? "", POOL = sb.POOL, PARTICIPANTS = r.CAPACITY_MAX, FLG_CONFIRM_STATUS = sb.FLG_CONFIRM_STATUS };
 			var slot = r.IsPool ? r.Slots.FirstOrDefault(x => x.DESCRIPTION == sb.POOL) ?? r.Slots[0] : null;
 			b.POOL = slot?.DESCRIPTION;
 			b.Start = day + TimeSpan.Parse(slot?.HSTART ?? sb.START, CultureInfo.InvariantCulture);
@@ -117,7 +115,6 @@ public class Store
 	public Booking Find(string id) => id == null ? null : Bookings.FirstOrDefault(b => b.UNIQUEID == id);
 
 	// ---- sites ----
-	public IEnumerable<Site> AllSites(IEnumerable<Site> l = null) => (l ?? Data.Sites).SelectMany(s => new[] { s }.Concat(AllSites(s.ChildLocations)));
 	public List<Site> PathTo(string id, IEnumerable<Site> l = null)
 	{
 		foreach (var s in l ?? Data.Sites)

@@ -21,7 +21,6 @@ namespace Shiny.BluetoothLE
 
     public class ConnectionConfig
     {
-        public bool AutoConnect { get; set; } = true;
     }
 
     public interface IGattService

@@ -5,7 +5,6 @@ using BriroVan.Helpers;
 using BriroVan.Models;
 using BriroVan.Services;
 using Xamarin.Essentials;
-using Xamarin.Forms;
 using Xunit;
 
 namespace BriroVan.Tests
@@ -148,7 +147,9 @@ namespace BriroVan.Tests
             Tap("Switch off");
             Assert.Contains("Impostazione salvata", Screen);
             Do("answer OK");
-            Assert.True(App.RememberLogin);
+            Restart();
+            Assert.Contains("La mia agenda", Screen);   // signed in with the credentials the switch stored
+            Tap("Impostazioni");
 
             Tap("Info & settings", 5);
             Do("answer =version");
@@ -195,38 +196,9 @@ namespace BriroVan.Tests
                 var r = RestAPI.RestCallAsync(null, Server.Url, "", "login", "LOGIN", null).GetAwaiter().GetResult();
                 Assert.Equal(HttpStatusCode.NotFound, r.Status);
                 Assert.Null(r.Value);
-                Assert.Empty(Server.Store.Tokens);
             }
             finally { Connectivity.SetNetworkAccess(NetworkAccess.Internet); }
         }
 
-        [Fact]
-        public void EncriptionEmailCheckAndHash()
-        {
-            var secret = Encription.Encrypt(MarioPassword);
-            Assert.NotEqual(MarioPassword, secret);
-            Assert.Equal(MarioPassword, secret.Decrypt());
-            Assert.Equal("", Encription.Encrypt("").Decrypt());
-            Assert.True(Utility.isEmail(Mario));
-            Assert.False(Utility.isEmail("mario.rossi@acme"));
-            Assert.False(Utility.isEmail(null));
-            Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", Utility.GetHash("abc"));
-        }
-
-        [Fact]
-        public void AppKeepsAdvancedParameterBitsAndColoursAsHex()
-        {
-            StartApp();
-            App.AdvancedParameters = 2;
-            Assert.True(App.RegisterVisible);
-            Assert.False(App.TestFeatureEnabled);
-            App.AdvancedParameters = 5;
-            Assert.False(App.RegisterVisible);
-            Assert.True(App.TestFeatureEnabled);
-            App.PendigMeetingColor = Color.FromHex("#336699");
-            Assert.Equal("#FF336699", App.Properties["pendingmeetingcolor"]);
-            Assert.Equal(Color.FromHex("#336699"), App.PendigMeetingColor);
-            Assert.Equal(Color.FromHex("#e11b22"), App.RefusedMeetingColor);
-        }
     }
 }

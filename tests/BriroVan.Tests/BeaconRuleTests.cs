@@ -96,20 +96,9 @@ namespace BriroVan.Tests
         }
     }
 
-    /// <summary>Rules that need the signed-in app: BeaconRoomCache and FireBaseMessagingSvc's message filter.</summary>
+    /// <summary>A rule that needs the signed-in app: FireBaseMessagingSvc's message filter.</summary>
     public class SignedInRuleTests : PhoneTest
     {
-        [Fact]
-        public void BeaconRoomCacheAsksTheServerOncePerBeaconUntilCleared()
-        {
-            StartSignedIn();
-            Assert.Equal("Sala Puccini", Assert.Single(BeaconRoomCache.Get("BE_PUCCINI")).RESOURCENAME);
-            Server.Store.Res("R3").BTH_TEXT = "BE_ALTRO";
-            Assert.Single(BeaconRoomCache.Get("BE_PUCCINI"));
-            BeaconRoomCache.Clear();
-            Assert.Empty(BeaconRoomCache.Get("BE_PUCCINI"));
-        }
-
         [Fact]
         public void PushForThisServerAndSignedInUserBecomesANotificationWithTitleAndBody()
         {

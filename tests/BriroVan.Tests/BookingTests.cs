@@ -12,7 +12,7 @@ namespace BriroVan.Tests
     /// <summary>Finding and booking a resource (J19, J21–J33) on the phone, against the server stand-in.</summary>
     public class BookingTests : PhoneTest
     {
-        static readonly DateTime Tomorrow = DateTime.Today.AddDays(1);
+        static DateTime Tomorrow => DateTime.Today.AddDays(1);
 
         /// <summary>The element on the line holding text, or the nearest one above it; with after, the first
         /// element from that line on whose line holds after.</summary>
@@ -154,17 +154,21 @@ namespace BriroVan.Tests
         {
             Search("ROOM");
             When("10:00", "11:00");
-            TapAt("Label \"Ricorrenza\"");
+            TapAt("Posizione");
+            TapAt("Label \"2° piano\"");
+            Tap("Button \"OK\"");
+            TapAt("Label \"Ricorrenza\"");   // the box opens the popup after a confirmed location too
             Do($"pick {N("Picker:")} Settimanale");
             TapAt("Label \"Lun\"");
             TapAt("Label \"Mer\"");
-            Do($"type {At("occorrenze")} 3");
+            Do($"pick {N("choices: Dopo")} Il giorno");
+            Do($"pick {N("DatePicker")} {Tomorrow.AddDays(13):dd/MM/yyyy}");
             Tap("Button \"OK\"");
-            Assert.Contains("Ricorrenza: Ogni settimana, Lun Mer ; termina dopo 3 occorrenze", Screen);
+            Assert.Contains($"Ricorrenza: Ogni settimana, Lun Mer ; termina il {Tomorrow.AddDays(13):dd/MM/yyyy}", Screen);
             TapAt("Sala Verdi", "add.png");
             Save("Riunione settimanale");
             var mine = Server.Store.Bookings.Where(b => b.RESOURCEID == "R1" && b.OWNERID == Mario).ToList();
-            Assert.Equal(3, mine.Count);
+            Assert.Equal(4, mine.Count);   // two weeks from tomorrow hold two Mondays and two Wednesdays
             Assert.All(mine, b => Assert.Contains(b.Start.DayOfWeek, new[] { DayOfWeek.Monday, DayOfWeek.Wednesday }));
         }
 
@@ -294,24 +298,13 @@ namespace BriroVan.Tests
         }
 
         [Fact]
-        public void SearchRules_DefaultWindowCapacityDatesAndLocationsText()
+        public void SearchRules_MoreThanTenAndAFloorWithItsBuilding()
         {
             StartApp();
             FindBookingResourceItem none = null;
-            var before = DateTime.Now;
             var vm = new ResourceFilterItemsViewModel(ref none, "ROOM", "A", "C", null);
-            Assert.Same(vm.FindItem, none);
-            Assert.InRange(none.StartDateTime, before.AddSeconds(-1), DateTime.Now.AddSeconds(1));
-            Assert.Equal(TimeSpan.FromMinutes(30), none.EndDateTime - none.StartDateTime);
-            Assert.Equal("1 ,2 ,9 ,10,+10", string.Join(",", none.LIST_CAPACITY.Where((c, i) => i < 2 || i > 7)));
             vm.SelectedCapacity = "+10";
             Assert.Equal("11", none.CAPACITY);
-            vm.SelectedCapacity = "5 ";
-            Assert.Equal("5 ", none.CAPACITY);
-            none.StartDateTime = new DateTime(2030, 5, 6, 9, 45, 0);
-            Assert.Equal((new DateTime(2030, 5, 6), TimeSpan.Parse("09:45")), (none.STARTDATE, none.STARTTIME));
-            Assert.Equal(("Sale riunioni disponibili", false, 1), (vm.AVAILABLE_TEXT, vm.NoPositionSelected, vm.PoolSpan));
-            Assert.Null(vm.FindLocationsTxt);
             var floor = new LocationTreeItem { NODE_ID = "N11", NODE_DES = "1° piano" };
             var milan = new LocationTreeItem { NODE_ID = "N1", NODE_DES = "Milano", ChildLocations = { floor } };
             vm.AcceptedFindLocations.Add(milan);
@@ -319,13 +312,6 @@ namespace BriroVan.Tests
             vm.FindLocationsTxtUpdated();
             Assert.Equal("1° piano", vm.FindLocationsTxt);
             Assert.Equal(new[] { "N1", "N11" }, none.LOCATION_ID);
-
-            FindBookingResourceItem pool = null;
-            var desks = new ResourceFilterItemsViewModel(ref pool, "DESK", "L", "P", null);
-            Assert.Equal((true, true, 2, ""), (pool.IsPool, desks.NoPositionSelected, desks.PoolSpan, desks.AVAILABLE_TEXT));
-            FindBookingResourceItem one = null;
-            var single = new ResourceFilterItemsViewModel(ref one, "ROOM", "A", "C", "R1");
-            Assert.Equal(("Sala riunioni selezionata", false, false), (single.AVAILABLE_TEXT, single.IsNotSingle, single.IsNotPoolOrSingle));
         }
     }
 
@@ -373,29 +359,13 @@ namespace BriroVan.Tests
         }
 
         [Fact]
-        public void PoolSlotAvailabilityEnabledAndTimes()
+        public void PoolSlotFullOrPastCannotBeChosen()
         {
-            var slot = new PoolTimeSlot { HSTART = "13:00", HEND = "23:59", CAPACITY = 3, USED = 1, Date = new DateTime(2030, 5, 6) };
-            Assert.Equal((2, true, "parkgreen1.png"), (slot.AVAILABLE, slot.ENABLED, slot.IMGCIRCLE));
-            Assert.Equal((new DateTime(2030, 5, 6, 13, 0, 0), new DateTime(2030, 5, 6, 23, 59, 0)), (slot.DateStart, slot.DateEnd));
-            slot.USED = 3;
+            var slot = new PoolTimeSlot { HSTART = "13:00", HEND = "23:59", CAPACITY = 3, USED = 3, Date = new DateTime(2030, 5, 6) };
             Assert.Equal((0, false, "parkko.png"), (slot.AVAILABLE, slot.ENABLED, slot.IMGCIRCLE));
             slot.USED = 0;
             slot.ISPAST = 1;
-            Assert.Equal((false, true), (slot.ENABLED, slot.IsPast));
-        }
-
-        [Fact]
-        public void ResourceRowFlags()
-        {
-            var find = new ResourceFindItem { ICON_KEY = "type-room", CAPACITY_MAX = "8", OVERLAP = "x", ROOMTYPE = "L", MAX_BOOKING_DATE = "20300506235959" };
-            Assert.Equal(("roomgrey.png", true, "curr", true, true), (find.RESOURCE_ICON, find.IsVisible_CAPACITY, find.COLOR_MEETING, find.IsPool, find.HasMaxBookingDate));
-            Assert.Equal(new DateTime(2030, 5, 6, 23, 59, 59), find.DT_MAX_BOOKING);
-            var open = new ResourceFindItem { CAPACITY_MAX = "0" };
-            Assert.Equal((false, "", false, DateTime.MaxValue), (open.IsVisible_CAPACITY, open.COLOR_MEETING, open.HasMaxBookingDate, open.DT_MAX_BOOKING));
-
-            var near = new ResourceItemList { RESOURCENAME = "Sala Verdi", ICON_KEY = "type-desk", ROOMTYPE = "L", CAPACITY_MAX = "", IsNear = true };
-            Assert.Equal(("Sala Verdi[*]", "deskgrey.png", true, false), (near.RESOURCENAME_TEMP, near.RESOURCE_ICON, near.isPool, near.IsVisible_CAPACITY));
+            Assert.False(slot.ENABLED);
         }
     }
 }

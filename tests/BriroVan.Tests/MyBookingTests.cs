@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using System.Threading;
 using BookingServer;
 using Xunit;
 
@@ -12,7 +13,7 @@ namespace BriroVan.Tests
     /// <summary>Bookings put straight into the server stand-in, and taps on the cards and link rows that show them.</summary>
     public abstract class BookingPhoneTest : PhoneTest
     {
-        protected static readonly DateTime Day = DateTime.Today.AddDays(2).AddHours(9);
+        protected static DateTime Day => DateTime.Today.AddDays(2).AddHours(9);
         protected const string Rec = "{\"Repeat\":\"day\",\"RepeatEvery\":1,\"WeekDays\":0,\"Ends\":\"after\",\"EndsAfter\":3,\"EndsOn\":\"2030-01-01T00:00:00\"}";
 
         protected Booking Book(string res, DateTime start, DateTime end, string subject, string owner = Mario)
@@ -35,6 +36,8 @@ namespace BriroVan.Tests
         /// <summary>The desk pool with a slot now ("Prima") and the next one ("Seconda"); the user's booking in "Prima".</summary>
         protected Booking Desk(string owner = Mario)
         {
+            // The slots end at 23:58 and 23:59: from 23:55 on, the test waits for the new day.
+            while (DateTime.Now.TimeOfDay >= new TimeSpan(23, 55, 0)) Thread.Sleep(1000);
             Server.Store.Res("101").Slots = new List<Slot> { new Slot { DESCRIPTION = "Prima", HSTART = "00:00", HEND = "23:58" }, new Slot { DESCRIPTION = "Seconda", HSTART = "23:58", HEND = "23:59" } };
             var b = Book("101", DateTime.Today, DateTime.Today.AddHours(23).AddMinutes(58), "", owner);
             b.POOL = "Prima";
@@ -62,13 +65,14 @@ namespace BriroVan.Tests
         {
             StartSignedIn();
             Assert.Contains("Non ci sono prenotazioni", Screen);
-            Book("R3", Day.AddDays(1), Day.AddDays(1).AddHours(1), "Budget");
+            Book("R3", Day.AddDays(1), Day.AddDays(1).AddHours(1), "Budget").FLG_CONFIRM_STATUS = "3";
+            Book("R2", Day.AddDays(1).AddHours(2), Day.AddDays(1).AddHours(3), "Evento").FLG_CONFIRM_STATUS = "2";
             Book("R1", Day, Day.AddHours(1), "Kick-off");
             Do($"refresh {N("ListView")}");
             var it = new CultureInfo("it-IT");
-            Assert.Matches($"(?s){Day.ToString("dddd dd MMMM", it)}.*Kick-off.*09:00 -.*{Day.AddDays(1).ToString("dddd dd MMMM", it)}.*Budget", Screen);
+            Assert.Matches($"(?s){Day.ToString("dddd dd MMMM", it)}.*Kick-off.*09:00 -.*{Day.AddDays(1).ToString("dddd dd MMMM", it)}.*DA AUTORIZZARE.*Budget.*RIFIUTATA.*Evento", Screen);
             Assert.DoesNotContain("Non ci sono prenotazioni", Screen);
-            Assert.DoesNotContain("RIFIUTATA", Screen);
+            Assert.Single(Regex.Matches(Screen, "RIFIUTATA"));
         }
 
         [Fact]
@@ -91,15 +95,19 @@ namespace BriroVan.Tests
         [Fact]
         public void J11_ChecksInWithThePinOnceTheRoomBeaconIsNear()
         {
-            Server.Store.Data.Settings.parameters["emulatebeaconlist"] = "";
+            Server.Store.Data.Settings.parameters["beaconmaxblindtime"] = 2;
             var b = Now("R2", "Colloquio");
             StartSignedIn();
             TapArea("Colloquio");
             Assert.DoesNotContain("CHECK-IN", Screen);
-            Do("beacon BE_ROSSINI -60");
             try
             {
-                Do("wait 3000");
+                Do("beacon BE_ROSSINI -60");
+                Until("CHECK-IN");
+                Do("beacon -BE_ROSSINI");
+                Until("CHECK-IN", false);
+                Do("beacon BE_ROSSINI -60");
+                Until("CHECK-IN");
                 Tap("CHECK-IN");
                 Answer("=1111");
                 Assert.Contains("WRONG PIN", Screen);
@@ -158,6 +166,7 @@ namespace BriroVan.Tests
             Tap("Posticipa");
             Answer("Sì");
             Assert.Contains("non è stato possibile posticipare", Screen);
+            Assert.Contains("Risorsa non disponibile nei 30 minuti successivi", Screen);
         }
 
         [Fact]

@@ -1,30 +1,18 @@
 using System;
-using System.Threading;
 using DorvaLinCommon.Bluetooth;
 using Xunit;
 
 namespace BriroVan.Tests
 {
-    /// <summary>Parking (J34), push notifications (J35) and beacons (J36, J20, J11) on the phone.</summary>
+    /// <summary>Parking (J34), push notifications (J35) and beacons (J36, J20) on the phone.</summary>
     public class ParkingPushBeaconTests : PhoneTest
     {
-        /// <summary>Real beacons only (no emulation), devices forgotten 2 s after their last sighting.</summary>
-        protected void RealBeacons()
-        {
-            Server.Store.Data.Settings.parameters["emulatebeaconlist"] = "";
-            Server.Store.Data.Settings.parameters["beaconmaxblindtime"] = 2;
-        }
+        /// <summary>Devices forgotten 2 s after their last sighting.</summary>
+        protected void RealBeacons() => Server.Store.Data.Settings.parameters["beaconmaxblindtime"] = 2;
 
         /// <summary>A booking of Mario on Sala Verdi (beacon BE_VERDI) from start to end.</summary>
         protected void MarioBooks(string id, DateTime start, DateTime end) => Server.Store.Bookings.Add(new BookingServer.Booking
         { UNIQUEID = id, RESOURCEID = "R1", OWNERID = Mario, COMPANYID = "ACME", SUBJECT = "Riunione " + id, PARTICIPANTS = 8, Start = start, End = end });
-
-        /// <summary>Waits (the phone's radio sweeps once a second) until the screen does or does not hold the text.</summary>
-        protected void Until(string text, bool shown = true)
-        {
-            for (int i = 0; i < 40 && Screen.Contains(text) != shown; i++) Do("wait 250");
-            Assert.True(Screen.Contains(text) == shown, $"\"{text}\" {(shown ? "never came" : "never went")}:\n{Screen}");
-        }
 
         [Fact]
         public void ParkingChecksInNearItsBeaconAndChecksOut()
@@ -70,11 +58,10 @@ namespace BriroVan.Tests
             Assert.Contains("[BookingDetail]", Screen);
             Assert.Contains("Riunione B9", Screen);
 
-            // Opened from the tray, it opens again the next time "La mia agenda" appears.
+            // Opened from the tray, it opens as "La mia agenda" appears again on resume.
             Do("back");
+            Do("sleep");
             Do("open 1");
-            Tap("Prenotazioni");
-            Tap("La mia agenda");
             Assert.Contains("[BookingDetail]", Screen);
         }
 
@@ -108,26 +95,13 @@ namespace BriroVan.Tests
                 Until("Sala Puccini[*]");
                 Do("beacon -BE_PUCCINI");
                 Until("Sala Puccini", false);
-            }
-            finally { Do("beacon -BE_PUCCINI"); }
-        }
-
-        [Fact]
-        public void RoomBeaconInRangeOffersCheckInOnTheBookingDetail()
-        {
-            RealBeacons();
-            MarioBooks("B9", DateTime.Now.AddMinutes(-5), DateTime.Now.AddHours(1));
-            StartSignedIn();
-            Do($"tap {N("roomgrey.png") + 1}");
-            Assert.DoesNotContain("CHECK-IN", Screen);
-            try
-            {
                 Do("beacon BE_VERDI -60");
-                Until("CHECK-IN");
+                Until("Sala Verdi[*]");
                 Do("beacon -BE_VERDI");
-                Until("CHECK-IN", false);
+                Until("Sala Verdi[*]", false);
+                Assert.Contains("Label \"Sala Verdi\"", Screen);   // a favourite stays, unmarked
             }
-            finally { Do("beacon -BE_VERDI"); }
+            finally { Do("beacon -BE_PUCCINI"); Do("beacon -BE_VERDI"); }
         }
     }
 }

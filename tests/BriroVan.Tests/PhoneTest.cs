@@ -49,6 +49,13 @@ namespace BriroVan.Tests
             return int.Parse(Regex.Match(line.Substring(0, line.IndexOf(text) + text.Length), @"\[(\d+)\][^\[]*$").Groups[1].Value);
         }
 
+        /// <summary>Waits (the phone's radio sweeps once a second) until the screen does or does not hold the text.</summary>
+        protected void Until(string text, bool shown = true)
+        {
+            for (int i = 0; i < 40 && Screen.Contains(text) != shown; i++) Do("wait 250");
+            Assert.True(Screen.Contains(text) == shown, $"\"{text}\" {(shown ? "never came" : "never went")}:\n{Screen}");
+        }
+
         protected string Tap(string text, int times = 1) => Do($"tap {N(text)}" + (times > 1 ? $" {times}" : ""));
         protected string Type(string field, string text) => Do($"type {N(field)} {text}");
 

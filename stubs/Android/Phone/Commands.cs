@@ -349,7 +349,7 @@ namespace Android.Device
 			{
 				case Picker pk:
 					var items = pk.Items.ToList();
-					var index = items.FindIndex(i => string.Equals(i, value, StringComparison.OrdinalIgnoreCase));
+					var index = items.FindIndex(i => string.Equals(i?.Trim(), value, StringComparison.OrdinalIgnoreCase));
 					if (index < 0)
 					{
 						var near = items.Select((s, i) => (s, i)).Where(x => x.s != null && x.s.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0).ToList();

@@ -74,9 +74,6 @@ namespace Android.Device
 		public static string DefaultDataFolder =>
 			Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".onebooking-phone");
 
-		/// <summary>True once the app has been loaded onto the screen.</summary>
-		public static bool AppLoaded => app != null;
-
 		/// <summary>Set by the quit command.</summary>
 		public static bool HasQuit { get; private set; }
 
@@ -299,6 +296,7 @@ namespace Android.Device
 			{
 				act.PerformPause();
 				state = ActivityState.Paused;
+				Sync();
 			}
 			if (state == ActivityState.Paused)
 			{
@@ -314,6 +312,7 @@ namespace Android.Device
 			{
 				activity.PerformPause();
 				state = ActivityState.Paused;
+				Sync();
 			}
 			if (state == ActivityState.Stopped)
 			{
@@ -382,10 +381,13 @@ namespace Android.Device
 		// ---- pages on screen ---------------------------------------------------------------------
 
 		/// <summary>The pages on screen, outermost first: the top modal page (or MainPage) and the
-		/// current page of each container in it.</summary>
+		/// current page of each container in it; none while the activity is paused or stopped (as
+		/// Xamarin.Forms' activity does, they get Disappearing on pause and Appearing on resume).</summary>
 		static List<Page> VisibleChain()
 		{
 			var list = new List<Page>();
+			if (state == ActivityState.Paused || state == ActivityState.Stopped)
+				return list;
 			Page p = modal?.Top ?? app?.MainPage;
 			while (p != null && !list.Contains(p))
 			{

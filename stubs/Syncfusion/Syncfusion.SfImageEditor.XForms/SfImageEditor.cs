@@ -4,9 +4,9 @@
 // ToolbarItemSelected handler and FooterToolbarHeight; ShowImage.xaml.cs hides items by name with
 // SetToolbarItemVisibility, adds HeaderToolbarItems, sets Source, calls Rotate and reads the selected
 // item's Name/Text and sets Cancel). It shows the Source in an Image, which Rotate turns by 90 degrees,
-// with a header toolbar of buttons for the visible items (Reset, Undo, Redo, Save and those added) and a
-// footer toolbar (Text, Path, Shape, Transform, Effects) while FooterToolbarHeight is not 0. Tapping an
-// item raises ToolbarItemSelected; unless the handler sets Cancel, Reset puts the image back straight.
+// with a header toolbar of buttons for the visible items (Reset, Undo, Redo, Save and those added); the
+// footer toolbar is the app's to hide (FooterToolbarHeight 0), so it has none. Tapping an item raises
+// ToolbarItemSelected.
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -27,7 +27,6 @@ namespace Syncfusion.SfImageEditor.XForms
 
         readonly Image image;
         readonly StackLayout headerBar;
-        readonly StackLayout footerBar;
         readonly ObservableCollection<ImageEditorToolbarItem> builtInItems = new ObservableCollection<ImageEditorToolbarItem>();
         ToolbarSettings toolbarSettings;
 
@@ -37,14 +36,9 @@ namespace Syncfusion.SfImageEditor.XForms
             {
                 builtInItems.Add(new HeaderToolbarItem { Name = name, Text = name });
             }
-            foreach (var name in new[] { "Text", "Path", "Shape", "Transform", "Effects" })
-            {
-                builtInItems.Add(new FooterToolbarItem { Name = name, Text = name });
-            }
             image = new Image { VerticalOptions = LayoutOptions.FillAndExpand };
             headerBar = new StackLayout { Orientation = StackOrientation.Horizontal };
-            footerBar = new StackLayout { Orientation = StackOrientation.Horizontal };
-            Content = new StackLayout { Children = { headerBar, image, footerBar } };
+            Content = new StackLayout { Children = { headerBar, image } };
             ToolbarSettings = new ToolbarSettings();
         }
 
@@ -98,32 +92,18 @@ namespace Syncfusion.SfImageEditor.XForms
         void ShowToolbars()
         {
             headerBar.Children.Clear();
-            footerBar.Children.Clear();
             foreach (var item in builtInItems.Concat(toolbarSettings.ToolbarItems).Where(i => i.IsVisible))
             {
                 var button = new Button { Text = item.Text ?? item.Name };
-                button.Clicked += (s, e) => Select(item);
-                (item is FooterToolbarItem ? footerBar : headerBar).Children.Add(button);
+                button.Clicked += (s, e) => toolbarSettings.RaiseSelected(this, new ToolbarItemSelectedEventArgs(item));
+                headerBar.Children.Add(button);
             }
-            footerBar.IsVisible = toolbarSettings.FooterToolbarHeight != 0 && footerBar.Children.Count > 0;
             headerBar.IsVisible = headerBar.Children.Count > 0;
-        }
-
-        void Select(ImageEditorToolbarItem item)
-        {
-            var args = new ToolbarItemSelectedEventArgs(item);
-            toolbarSettings.RaiseSelected(this, args);
-            if (!args.Cancel && item.Name == "Reset")
-            {
-                image.Rotation = 0;
-            }
         }
     }
 
     public class ToolbarSettings
     {
-        double footerToolbarHeight = double.NaN;
-
         public ToolbarSettings()
         {
             ToolbarItems.CollectionChanged += (s, e) => Changed?.Invoke();
@@ -133,15 +113,7 @@ namespace Syncfusion.SfImageEditor.XForms
 
         public ObservableCollection<ImageEditorToolbarItem> ToolbarItems { get; } = new ObservableCollection<ImageEditorToolbarItem>();
 
-        public double FooterToolbarHeight
-        {
-            get { return footerToolbarHeight; }
-            set
-            {
-                footerToolbarHeight = value;
-                Changed?.Invoke();
-            }
-        }
+        public double FooterToolbarHeight { get; set; }
 
         internal event Action Changed;
 
@@ -162,10 +134,6 @@ namespace Syncfusion.SfImageEditor.XForms
     }
 
     public class HeaderToolbarItem : ImageEditorToolbarItem
-    {
-    }
-
-    public class FooterToolbarItem : ImageEditorToolbarItem
     {
     }
 
