@@ -71,6 +71,7 @@ namespace BriroVan.Tests
         [Fact]
         public void EditBookingResponseIsASuccessOnlyForANestedOkWithoutError()
         {
+            StartApp();
             RestAPIResult Reply(string body) => new RestAPIResult { Status = HttpStatusCode.OK, Value = body };
             Assert.False(RestAPI.DeserializeResult<EditBookingResponse>(Reply("[{\"response\":\"OK\"}]")).Success);
             Assert.False(RestAPI.DeserializeResult<EditBookingResponse>(Reply("[{\"response\":{\"response\":\"OK\",\"error\":\"\"}}]")).Success);
