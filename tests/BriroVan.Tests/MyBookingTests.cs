@@ -95,7 +95,7 @@ namespace BriroVan.Tests
         [Fact]
         public void J11_ChecksInWithThePinOnceTheRoomBeaconIsNear()
         {
-            Server.Store.Data.Settings.parameters["beaconmaxblindtime"] = 2;
+            RealBeacons();
             var b = Now("R2", "Colloquio");
             StartSignedIn();
             TapArea("Colloquio");

@@ -7,9 +7,6 @@ namespace BriroVan.Tests
     /// <summary>Parking (J34), push notifications (J35) and beacons (J36, J20) on the phone.</summary>
     public class ParkingPushBeaconTests : PhoneTest
     {
-        /// <summary>Devices forgotten 2 s after their last sighting.</summary>
-        protected void RealBeacons() => Server.Store.Data.Settings.parameters["beaconmaxblindtime"] = 2;
-
         /// <summary>A booking of Mario on Sala Verdi (beacon BE_VERDI) from start to end.</summary>
         protected void MarioBooks(string id, DateTime start, DateTime end) => Server.Store.Bookings.Add(new BookingServer.Booking
         { UNIQUEID = id, RESOURCEID = "R1", OWNERID = Mario, COMPANYID = "ACME", SUBJECT = "Riunione " + id, PARTICIPANTS = 8, Start = start, End = end });

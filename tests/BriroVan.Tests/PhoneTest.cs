@@ -49,6 +49,9 @@ namespace BriroVan.Tests
             return int.Parse(Regex.Match(line.Substring(0, line.IndexOf(text) + text.Length), @"\[(\d+)\][^\[]*$").Groups[1].Value);
         }
 
+        /// <summary>Beacons forgotten 2 s after their last sighting.</summary>
+        protected void RealBeacons() => Server.Store.Data.Settings.parameters["beaconmaxblindtime"] = 2;
+
         /// <summary>Waits (the phone's radio sweeps once a second) until the screen does or does not hold the text.</summary>
         protected void Until(string text, bool shown = true)
         {
