@@ -290,14 +290,18 @@ namespace Android.Device
 		/// <summary>True once the OS has started the activity (OnStart ran).</summary>
 		internal static bool ActivityStarted => state == ActivityState.Started || state == ActivityState.Resumed;
 
+		/// <summary>Pauses the activity: the pages on screen get Disappearing.</summary>
+		static void Pause(AActivity act)
+		{
+			act.PerformPause();
+			state = ActivityState.Paused;
+			Sync();
+		}
+
 		internal static void ToBackground(AActivity act)
 		{
 			if (state == ActivityState.Resumed)
-			{
-				act.PerformPause();
-				state = ActivityState.Paused;
-				Sync();
-			}
+				Pause(act);
 			if (state == ActivityState.Paused)
 			{
 				act.PerformStop();
@@ -309,11 +313,7 @@ namespace Android.Device
 		{
 			// A new intent for the running singleTop activity: paused, given the intent, resumed.
 			if (intent != null && state == ActivityState.Resumed)
-			{
-				activity.PerformPause();
-				state = ActivityState.Paused;
-				Sync();
-			}
+				Pause(activity);
 			if (state == ActivityState.Stopped)
 			{
 				activity.PerformRestart();
