@@ -395,10 +395,13 @@ namespace BriroVan
                             break;
                     }
 
-                    // The scan is restarted with the new settings even when UseBeacons was just
-                    // set to false.
+                    // The scan is restarted with the new settings, or stopped when UseBeacons is
+                    // now false.
                     if (restartglobalscan)
-                        BlueTooth.StartGlobalScan(Current.Beacon_Filter, Current.Beacon_MaxRssi, Current.Beacon_MaxBlindTime, EmulateBeaconList); // Riavvia.
+                        if (UseBeacons)
+                            BlueTooth.StartGlobalScan(Current.Beacon_Filter, Current.Beacon_MaxRssi, Current.Beacon_MaxBlindTime, EmulateBeaconList); // Riavvia.
+                        else
+                            BlueTooth.StopGlobalScan();
                 }
             }
             catch

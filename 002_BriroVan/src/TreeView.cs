@@ -18,21 +18,21 @@ namespace BriroVan
     public class TreeView : ScrollView
     {
         /// <summary>
-        /// The default collection is created once and shared by every TreeView that does not set
-        /// ItemsSource.
+        /// Each TreeView that does not set ItemsSource gets a default collection of its own.
         /// </summary>
         public static readonly BindableProperty ItemsSourceProperty =
-       BindableProperty.Create(propertyName: "ItemsSource", returnType: typeof(ObservableCollection<LocationTreeItem>), declaringType: typeof(TreeView), defaultValue: new ObservableCollection<LocationTreeItem>(),
+       BindableProperty.Create(propertyName: "ItemsSource", returnType: typeof(ObservableCollection<LocationTreeItem>), declaringType: typeof(TreeView), defaultValueCreator: b => new ObservableCollection<LocationTreeItem>(),
            propertyChanged: ItemsSourcePropertyChaged);
       
         public static readonly BindableProperty CheckedItemsProperty =
           BindableProperty.Create(propertyName: "CheckedItems", returnType: typeof(ObservableCollection<object>),
-              declaringType: typeof(TreeView), defaultValue: new ObservableCollection<object>(),
+              declaringType: typeof(TreeView), defaultValueCreator: b => new ObservableCollection<object>(),
               propertyChanged: CheckedItemsPropertyChaged);
 
         /// <summary>
-        /// Items added to ItemsSource are appended as new root nodes. Any change without new items
-        /// (remove, reset) replaces RootNodes with an empty collection.
+        /// The items already in ItemsSource become the root nodes, and items added later are
+        /// appended. A removed item takes its node away; any other change without new items
+        /// (reset) replaces RootNodes with an empty collection.
         /// </summary>
         private static void ItemsSourcePropertyChaged(BindableObject bindable, object oldValue, object newValue)
         {
@@ -40,7 +40,13 @@ namespace BriroVan
 
             if (oldValue != null)
             {
-                (oldValue as INotifyCollectionChanged).CollectionChanged -= new NotifyCollectionChangedEventHandler((s, e) =>
+                (oldValue as INotifyCollectionChanged).CollectionChanged -= thiss.ItemsSourceChanged;
+            }
+
+            if (newValue != null)
+            {
+                thiss.RootNodes = new ObservableCollection<xTreeViewNode>(((IEnumerable<LocationTreeItem>)newValue).Select(item => CreateTreeViewNode(item, thiss.CheckedItems)));
+                (newValue as INotifyCollectionChanged).CollectionChanged += thiss.ItemsSourceChanged = new NotifyCollectionChangedEventHandler((s, e) =>
                 {
                     if (e.NewItems != null)
                     {
@@ -51,36 +57,17 @@ namespace BriroVan
                             // items are added whenever they arrive.
                             if (!values.Contains(item))
                             {
-                                values.Add(CreateTreeViewNode((LocationTreeItem)item,thiss.CheckedItems));
+                                values.Add(CreateTreeViewNode((LocationTreeItem)item, thiss.CheckedItems));
                             }
-                        }                        
+                        }
                         // Assigning RootNodes re-renders the tree and subscribes a further
                         // CollectionChanged handler each time.
                         thiss.RootNodes = values;
                     }
-                    else
+                    else if (e.OldItems != null)
                     {
-                        thiss.RootNodes = new ObservableCollection<xTreeViewNode>();
-                    }
-                });
-            }
-
-            if (newValue != null)
-            {
-             
-                (newValue as INotifyCollectionChanged).CollectionChanged += new NotifyCollectionChangedEventHandler((s, e) =>
-                {
-                    if (e.NewItems != null)
-                    {
-                        var values = thiss.RootNodes ?? new ObservableCollection<xTreeViewNode>();
-                        foreach (object item in e.NewItems)
-                        {
-                            if (!values.Contains(item))
-                            {
-                                values.Add(CreateTreeViewNode((LocationTreeItem)item, thiss.CheckedItems));
-                            }
-                        }
-                        thiss.RootNodes = values;
+                        foreach (LocationTreeItem item in e.OldItems)
+                            thiss.RootNodes.Remove(thiss.RootNodes.FirstOrDefault(n => n.LOCATION == item));
                     }
                     else
                     {
@@ -91,6 +78,8 @@ namespace BriroVan
             }
 
         }
+        /// <summary>The handler attached to the current ItemsSource, so it can be detached again.</summary>
+        NotifyCollectionChangedEventHandler ItemsSourceChanged;
         private static void CheckedItemsPropertyChaged(BindableObject bindable, object oldValue, object newValue)
         {
             var thiss = bindable as TreeView;
@@ -236,9 +225,8 @@ namespace BriroVan
             }
             // Throws if the checkbox is not inside a TreeView, because thiss stays null.
             var NODE = findNodeWith(thiss.RootNodes, sender as SfCheckBox);
-            // An unlisted location is added whatever the new state; a listed one is removed only
-            // when now unchecked.
-            if (!thiss.CheckedItems.Contains(NODE.LOCATION))
+            // A checked location is added when unlisted; an unchecked one is removed.
+            if (NODE.CHK.IsChecked.Value && !thiss.CheckedItems.Contains(NODE.LOCATION))
                 thiss.CheckedItems.Add(NODE.LOCATION);
             else if(!NODE.CHK.IsChecked.Value)
                 thiss.CheckedItems.Remove(NODE.LOCATION);
@@ -313,9 +301,14 @@ namespace BriroVan
         {
    
 
-            // Any action other than Add re-walks the full list; items no longer present are not
-            // removed from the layout.
-            if (e.Action != NotifyCollectionChangedAction.Add)
+            // A Remove takes the removed rows away; any other action than Add re-walks the full
+            // list.
+            if (e.Action == NotifyCollectionChangedAction.Remove)
+            {
+                foreach (var item in e.OldItems.Cast<xTreeViewNode>())
+                    parent.Children.Remove(item);
+            }
+            else if (e.Action != NotifyCollectionChangedAction.Add)
             {
                 AddItems(childTreeViewItems, parent, parentTreeViewItem);
             }

@@ -18,6 +18,7 @@ namespace BriroVan
         private static ActivityIndicator ai;
         private static int count;
         private static object L;
+        private static Page waitingPage;
 
         static UniPage()
         {
@@ -60,8 +61,8 @@ namespace BriroVan
                 {
                     ai.IsRunning = ai.IsVisible = wait;
                     // Only the top page of the navigation stack is disabled while waiting, so
-                    // input is blocked there.
-                    var p = App.Current.MainPage.Navigation.NavigationStack.LastOrDefault();
+                    // input is blocked there; the same page is enabled again when the wait ends.
+                    var p = wait ? (waitingPage = App.Current.MainPage.Navigation.NavigationStack.LastOrDefault()) : waitingPage;
                     if(p!=null) p.IsEnabled = !wait;
                 }
             }

@@ -65,7 +65,7 @@ public sealed partial class Server
 		var res = new List<JsonNode>();
 		foreach (var r in S.Data.Resources)
 		{
-			if (!string.IsNullOrEmpty(fixedId) ? r.RESOURCEID != fixedId : !Matches(r, c["resource_kind"], c["roomtype"], c["resource_class "] ?? c["resource_class"])) continue;
+			if (!string.IsNullOrEmpty(fixedId) ? r.RESOURCEID != fixedId : !Matches(r, c["resource_kind"], c["roomtype"], c["resource_class"])) continue;
 			if (locs.Length > 0 && !S.InSites(r, locs)) continue;
 			if (r.CAPACITY_MAX < cap) continue;
 			if (svcs.Any(x => !r.Features.Contains(x) && !r.Services.Contains(x))) continue;

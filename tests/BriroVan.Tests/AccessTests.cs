@@ -93,6 +93,9 @@ namespace BriroVan.Tests
             Server.Store.Tokens.Clear();
             Do($"refresh {N("ListView")}");
             Assert.Contains("[Login] (modal)", Screen);
+            Type("Inserisci la tua e-mail", Mario);
+            Do("back");
+            Assert.Contains(Mario, Screen);   // the back key leaves the login page as it is
             SignIn();
             Assert.Contains("La mia agenda", Screen);
             Assert.DoesNotContain("(modal)", Screen);

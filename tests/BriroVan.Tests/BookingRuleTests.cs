@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -52,10 +53,14 @@ namespace BriroVan.Tests
         public void SaveBookingSendsTheTaskAndRecurrenceByMode()
         {
             StartSignedIn();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");   // a phone on the Buddhist calendar
             var nb = new BookingItem { Mode = BookingItem.MODE_NEW, RESOURCEID = "R1", SUBJECT = "Serie", dtSTARTDATE = Day, dtENDDATE = Day.AddHours(1), Recurrence = JsonConvert.DeserializeObject<RecurrenceData>(Rec) };
+            CultureInfo.CurrentCulture = culture;
             Assert.True(Run(DataStore.SaveBooking(null, nb)).Success);
             var series = Server.Store.Bookings.Where(b => b.SUBJECT == "Serie").ToList();
             Assert.Equal(3, series.Count);
+            Assert.Equal(Day, series[0].Start);
 
             var one = new BookingItem { Mode = BookingItem.MODE_EDIT, UNIQUEID = series[1].UNIQUEID, MASTER_UNIQUEID = series[1].MASTER_UNIQUEID, RESOURCEID = "R1", SUBJECT = "Una", dtSTARTDATE = series[1].Start, dtENDDATE = series[1].End, Recurrence = nb.Recurrence };
             Assert.True(Run(DataStore.SaveBooking(null, one)).Success);

@@ -124,15 +124,17 @@ namespace BriroVan.Tests
         }
 
         [Fact]
-        public void J23_CapacityNarrowsTheSearch()
+        public void J23_CapacityAndTheRoomClassNarrowTheSearch()
         {
+            Server.Store.Res("R3").RESOURCE_CLASS = "P";   // not a meeting room ("C")
             Search("ROOM");
-            When("10:00", "11:00");
+            When("13:00", "14:00");
             TapAt("Label \"Capacità\"", "tap area");
             Do($"pick {N("Picker:")} 5");
             Tap("CONFERMA");
             Assert.Contains("Sala Verdi", Screen);
             Assert.DoesNotContain("Sala Rossini", Screen);   // 4 persone
+            Assert.DoesNotContain("Sala Puccini", Screen);
         }
 
         [Fact]
@@ -236,13 +238,19 @@ namespace BriroVan.Tests
         [Fact]
         public void J30_ADeskIsBookedForTheChosenFreeSlot()
         {
+            Server.Store.Res("101").IMAGE_KEY = "NONE";   // the desk map is missing
             Search("DESK");
             Assert.Contains("devi selezionare la posizione", Screen);
             PoolLocation();
             Do($"pick {N("DatePicker")} {Tomorrow:dd/MM/yyyy}");
             TapAt("Open space 1° piano", "add.png");
             Assert.Matches("Label \"Mattina\"\\s+Label \"3\"[\\s\\S]*Label \"Pomeriggio\"\\s+Label \"2\"", Screen);   // Anna's afternoon desk
+            TapAt("map.png");
+            Assert.Contains("Si è verificato un errore", Screen);
+            Do("answer OK");
             TapAt("Label \"Pomeriggio\"", "CheckBox");
+            var booking = ((BookItemViewModel)((NavigationPage)Application.Current.MainPage).CurrentPage.BindingContext).BookingItem;
+            Assert.Equal(Tomorrow.AddHours(23).AddMinutes(59), booking.dtENDDATE);
             Save();
             var b = Stored("101");
             Assert.Equal(("Pomeriggio", Tomorrow.AddHours(13)), (b.POOL, b.Start));
@@ -312,6 +320,22 @@ namespace BriroVan.Tests
             vm.FindLocationsTxtUpdated();
             Assert.Equal("1° piano", vm.FindLocationsTxt);
             Assert.Equal(new[] { "N1", "N11" }, none.LOCATION_ID);
+        }
+
+        [Fact]
+        public void LocationTreeBuildsFromItsSourceDropsARemovedOneAndFollowsTheChecks()
+        {
+            StartApp();
+            var floor = new LocationTreeItem { NODE_ID = "N11", NODE_DES = "1° piano" };
+            var ground = new LocationTreeItem { NODE_ID = "N12", NODE_DES = "Piano terra" };
+            var tree = new TreeView { ItemsSource = new System.Collections.ObjectModel.ObservableCollection<LocationTreeItem> { floor, ground } };
+            Assert.Equal(new[] { "N11", "N12" }, tree.RootNodes.Select(n => n.ID));
+            tree.ItemsSource.Remove(floor);
+            Assert.Equal(new[] { "N12" }, tree.RootNodes.Select(n => n.ID));
+            tree.RootNodes[0].CHK.IsChecked = true;
+            tree.CheckedItems.Clear();
+            tree.RootNodes[0].CHK.IsChecked = false;
+            Assert.Empty(tree.CheckedItems);
         }
     }
 

@@ -100,6 +100,8 @@ namespace BriroVan.Tests
             StartSignedIn();
             TapArea("Colloquio");
             Assert.DoesNotContain("CHECK-IN", Screen);
+            TapArea("Partecipanti");
+            Do("back");
             try
             {
                 Do("beacon BE_ROSSINI -60");

@@ -84,10 +84,17 @@ namespace BriroVan.Tests
         public void RoomBeaconInRangeIsSuggestedOnTheBookingHome()
         {
             RealBeacons();
+            Server.Store.Res("R2").BTH_TEXT = "BE_ROSSINI;BE_ROSSINI2";
             StartSignedIn();
             Tap("Prenotazioni");
             try
             {
+                Do("beacon BE_ROSSINI -60");
+                Until("Sala Rossini[*]");
+                Do("beacon BE_ROSSINI2 -60");   // the room's second beacon keeps it first
+                Do("wait 1500");
+                Assert.Matches("Sala Rossini\\[\\*\\][\\s\\S]*Sala Verdi", Screen);
+                Do("beacon -BE_ROSSINI"); Do("beacon -BE_ROSSINI2");
                 Do("beacon BE_PUCCINI -60");
                 Until("Sala Puccini[*]");
                 Do("beacon -BE_PUCCINI");
@@ -98,7 +105,7 @@ namespace BriroVan.Tests
                 Until("Sala Verdi[*]", false);
                 Assert.Contains("Label \"Sala Verdi\"", Screen);   // a favourite stays, unmarked
             }
-            finally { Do("beacon -BE_PUCCINI"); Do("beacon -BE_VERDI"); }
+            finally { Do("beacon -BE_PUCCINI"); Do("beacon -BE_VERDI"); Do("beacon -BE_ROSSINI"); Do("beacon -BE_ROSSINI2"); }
         }
     }
 }

@@ -45,9 +45,7 @@ namespace BriroVan.Models
             }
             set
             {
-                // No culture is given here, unlike the end date setter, so the current culture's
-                // digits and calendar apply.
-                STARTDATE = value.ToString("yyyyMMddHHmmss");
+                STARTDATE = value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 OnPropertyChanged("dtSTARTDATE");
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Threading.Tasks;
 
@@ -43,7 +44,7 @@ namespace BriroVan.Services
         {
             // Agenda bounds go out as compact local timestamps, e.g. 2024-03-05 09:30 becomes
             // "20240305093000", with no time zone attached.
-            Dictionary<string, string> par = new Dictionary<string, string> { { "RESOURCEID", resourceid }, {"POOLID", poolid}, {"STARTDATE", startdate.ToString("yyyyMMddHHmmss")}, {"ENDDATE", enddate.ToString("yyyyMMddHHmmss")} };
+            Dictionary<string, string> par = new Dictionary<string, string> { { "RESOURCEID", resourceid }, {"POOLID", poolid}, {"STARTDATE", startdate.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture)}, {"ENDDATE", enddate.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture)} };
             var result = await RestAPI.RestCallAsync(callingPage, "getresourceagenda", par);
             if (result.Status == HttpStatusCode.OK)
             {
@@ -158,8 +159,8 @@ namespace BriroVan.Services
 
             // The search window uses a different format from the agenda, date and time separated
             // by a space, e.g. "20240305 09:30", with no seconds.
-            string start = ItemFindResource.StartDateTime.ToString("yyyyMMdd HH:mm");
-            string end = ItemFindResource.EndDateTime.ToString("yyyyMMdd HH:mm");
+            string start = ItemFindResource.StartDateTime.ToString("yyyyMMdd HH:mm", CultureInfo.InvariantCulture);
+            string end = ItemFindResource.EndDateTime.ToString("yyyyMMdd HH:mm", CultureInfo.InvariantCulture);
 
             Dictionary<string, string> par = new Dictionary<string, string>()
             {
@@ -170,7 +171,7 @@ namespace BriroVan.Services
                 {"locations" , String.Join("|", ItemFindResource.LOCATION_ID)},
                 {"resource_kind", ItemFindResource.RESOURCE_KIND},
                 {"roomtype" , ItemFindResource.ROOMTYPE},
-                {"resource_class ", ItemFindResource.RESOURCE_CLASS},
+                {"resource_class", ItemFindResource.RESOURCE_CLASS},
                 {"resourceid", ItemFindResource.RESOURCE_ID},
                 {"services", ItemFindResource.SERVICES}
             };
@@ -207,7 +208,7 @@ namespace BriroVan.Services
 
             Dictionary<string, string> par = new Dictionary<string, string>
             {
-                {"date", date.ToString("yyyyMMdd") },
+                {"date", date.ToString("yyyyMMdd", CultureInfo.InvariantCulture) },
             };
 
             // Only one selector is sent. POOLID wins whenever it is non-null, and RESOURCEID is

@@ -81,8 +81,9 @@ namespace BriroVan.Services
             else
                 uri = url + controller + "v1/" + servizio;
 
-            // Repeats the call until it is not rejected as Unauthorized. The user either signs in
-            // again or closes the login page, and in both cases the request is sent once more.
+            // After a call rejected as Unauthorized the user signs in again and the request is sent
+            // once more; a second Unauthorized answer is returned to the caller.
+            bool retried = false;
             while (true)
             {
                 if (callingPage != null)
@@ -100,8 +101,9 @@ namespace BriroVan.Services
                         UniPage.SetWait(false);
                 }
 
-                if (result.Status != HttpStatusCode.Unauthorized || type == "LOGIN")
+                if (result.Status != HttpStatusCode.Unauthorized || type == "LOGIN" || retried)
                     break;
+                retried = true;
 
                 // The Login page is constructed here but never shown or stored.
                 new Login(false);
@@ -113,7 +115,7 @@ namespace BriroVan.Services
                         continue;
 
                 // AutoReset, so each modal pop releases exactly one waiter.
-                EventWaitHandle waitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
+                using EventWaitHandle waitHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
 
                 EventHandler<ModalPoppedEventArgs> modalpopped = (s, e) =>
                 {
@@ -121,14 +123,19 @@ namespace BriroVan.Services
                 };
 
                 App.Current.ModalPopped += modalpopped;
-                // The waiter is resumed by any modal page closing, not only this login page.
-                await Application.Current.MainPage.Navigation.PushModalAsync(new Login(true));
+                try
+                {
+                    // The waiter is resumed by any modal page closing, not only this login page.
+                    await Application.Current.MainPage.Navigation.PushModalAsync(new Login(true));
 
-                // The blocking wait runs on a pool thread so the UI thread stays free to show the
-                // login page and pop it.
-                await Task.Run(() => waitHandle.WaitOne());
-
-                App.Current.ModalPopped -= modalpopped;
+                    // The blocking wait runs on a pool thread so the UI thread stays free to show the
+                    // login page and pop it.
+                    await Task.Run(() => waitHandle.WaitOne());
+                }
+                finally
+                {
+                    App.Current.ModalPopped -= modalpopped;
+                }
             }
 
             return result;

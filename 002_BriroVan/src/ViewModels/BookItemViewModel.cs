@@ -108,20 +108,18 @@ namespace BriroVan.ViewModels
                 BookingItem.POOL = value.DESCRIPTION;
                 BookingItem.SetStartDate(BookingItem.dtSTARTDATE, value.Start);
                 BookingItem.SetEndDate(BookingItem.dtSTARTDATE, value.End);
-                // ENDDATE is forced equal to STARTDATE, overwriting what SetEndDate just set.
-                BookingItem.ENDDATE = BookingItem.STARTDATE;
             }
         }
         PoolTimeSlot selectedts;
 
         public string StartDateTime =>
-            $"Start: {BookingItem.STARTDATE:dd/MM/yy} " + (IsNotPool ? $"{BookingItem.STARTDATE:HH:mm}" : "");
+            $"Start: {BookingItem.dtSTARTDATE:dd/MM/yy} " + (IsNotPool ? $"{BookingItem.dtSTARTDATE:HH:mm}" : "");
 
         /// <summary>
-        /// Formats STARTDATE, not an end date.
+        /// Empty for a pool, whose end comes from its time slot.
         /// </summary>
         public string EndDateTime =>
-            IsNotPool ? $"End: {BookingItem.STARTDATE:dd/MM/yy HH:mm}" : "";
+            IsNotPool ? $"End: {BookingItem.dtENDDATE:dd/MM/yy HH:mm}" : "";
 
         public bool IsPool => BookingItem.IsPool;
         public bool IsNotPool => !BookingItem.IsPool;

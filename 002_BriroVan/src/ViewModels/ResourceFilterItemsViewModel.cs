@@ -119,11 +119,11 @@ namespace BriroVan.ViewModels
             if (this.FindItem is null)
             {
                 var now = DateTime.Now;
-                now = now.AddMilliseconds(now.Millisecond);
+                now = now.AddMilliseconds(-now.Millisecond);
                 FindItem = this.FindItem = new FindBookingResourceItem()
                 {
                     STARTDATE = now.Date,
-                    ENDDATE = now.Date,
+                    ENDDATE = now.AddMinutes(30).Date,
                     STARTTIME = now.TimeOfDay,
                     ENDTIME = now.AddMinutes(30).TimeOfDay,
                     RESOURCE_AVAILABLE = false,
@@ -256,6 +256,7 @@ namespace BriroVan.ViewModels
             // Fetched once per view model, then reused on later calls.
             if (locations == null)
                 locations = await DataStore.GetResourceLocationItemsAsync(page, FindItem);
+            Locations.Clear();
             foreach (LocationTreeItem location in locations)
                 Locations.Add(location);
         }

@@ -96,6 +96,8 @@ namespace BriroVan.ViewModels
                                 if (listed != null)
                                 {
                                     listed.IsNear = true;
+                                    // Removing an item listed before the position moves the position up.
+                                    if (Items.IndexOf(listed) < position) position--;
                                     Items.Remove(listed);
                                     Items.Insert(position, listed);
                                 }

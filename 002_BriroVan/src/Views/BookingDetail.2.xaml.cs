@@ -266,6 +266,8 @@ namespace BriroVan.Views
                 VerticalOptions = LayoutOptions.End,
                 StyleClass = new List<string> { "Line" }
             };
+            Grid.SetRow(lineaRicorrenza, 2);
+            Grid.SetColumn(lineaRicorrenza, 1);
 
             var rigaColleghi = CreaRigaLink("Colleghi presenti in quest'area", ShowParticipantList);
             rigaColleghi.SetBinding(VisualElement.IsVisibleProperty, "Item.OTHERPEOPLE_VISIBLE");

@@ -45,9 +45,9 @@ namespace BriroVan.Views
         {
             try
             {
-                // The details, attendees and services are fetched only on the first appearance or
-                // after a check-in; on later returns to this page the existing view model is kept
-                // and only the list heights and the binding are recomputed.
+                // The details, attendees and services are fetched on each appearance, since the
+                // view model is disposed and dropped when the page disappears, and after a
+                // check-in.
                 if (viewModel == null || ForceRefresh)
                 {
                     var item = await DataStore.GetMeetingDetailsAsync(this, resourceid, uniqueid);
@@ -62,7 +62,7 @@ namespace BriroVan.Views
                         viewModel.ItemAttendies.Add(d);
                     }
 
-                    if(item.resources == null)
+                    if(item.resources == null || item.resources.Count == 0)
                     {
                         item.resources = new List<BookingResourceItem>()
                         {
@@ -72,7 +72,7 @@ namespace BriroVan.Views
                             }
                         };
                     }
-                    // When the booking comes back without a resources list, a single entry holding
+                    // When the booking comes back without resources, a single entry holding
                     // the booking's own RESOURCEID is created, so index 0 always exists before
                     // attendees and services are appended to it.
                     item.resources[0].partecipants.AddRange(viewModel.ItemAttendies);
@@ -391,9 +391,10 @@ namespace BriroVan.Views
 
         protected override void OnDisappearing()
         {
-            // The view model is disposed each time the page disappears, including when another
-            // page is pushed on top of it.
+            // The view model is disposed and dropped each time the page disappears, including when
+            // another page is pushed on top of it, so the next appearance loads it anew.
             viewModel?.Dispose();
+            viewModel = null;
             base.OnDisappearing();
         }
     }

@@ -87,7 +87,7 @@ namespace BriroVan.Views
                     };
                     stackrow.GestureRecognizers.Add(ItemTap);
 
-                    StackScrollView2.Children.Add(stackrow);
+                    StackScrollView2.Children.Add(frameresource);
                 }
 
 

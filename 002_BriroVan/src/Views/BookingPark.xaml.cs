@@ -75,6 +75,13 @@ namespace BriroVan.Views
             }
         }
 
+        protected override void OnDisappearing()
+        {
+            // The scan started on appearing stops when the page leaves the screen.
+            if (Park != null) BlueTooth.StopScan(Park.BTH_TEXT);
+            base.OnDisappearing();
+        }
+
         async void Checkin_Clicked(System.Object sender, System.EventArgs e)
         {
             EditBookingResponse result = await BriroVan.Services.DataStore.SaveBooking(this, item, null, null, "PI");

@@ -111,11 +111,23 @@ namespace BriroVan.Views
             if (viewModel.MapKey != null)
             {
                 UniPage.SetWait(true);
-                var map = await Services.DataStore.GetImagesAsync(this, App.Current.UserProfile.COD_AZIENDA,
-                    viewModel.MapKey, null, "ICON");
+                Models.ResourceImageItem map = null;
+                try
+                {
+                    map = await Services.DataStore.GetImagesAsync(this, App.Current.UserProfile.COD_AZIENDA,
+                        viewModel.MapKey, null, "ICON");
+                }
+                catch (Exception ex)
+                {
+                    Helpers.LogApp.CallwsLog(ex, "BookingStepOne - Map");
+                }
                 UniPage.SetWait(false);
 
-                await App.PushAsync(new ShowImage(map.IMGRESOURCE, "Mappa postazione"));
+                if (map?.IMGRESOURCE != null)
+                    await App.PushAsync(new ShowImage(map.IMGRESOURCE, "Mappa postazione"));
+                else
+                    await DisplayAlert(DependencyService.Resolve<Interfaces.ILocalized>().GetString("ALERT"),
+                             DependencyService.Resolve<Interfaces.ILocalized>().GetString("ALERT_MSG_ERROR_GENERIC"), "OK");
             }
         }
 

@@ -184,9 +184,20 @@ namespace BriroVan.Views
         {
             UniPage.SetWait(true);
 
-            ResourceImageItem imgresult = await DataStore.GetImagesAsync(this, App.Current.UserProfile.COD_AZIENDA, BookingItem.IMAGE_KEY, null, "ICON");
+            ResourceImageItem imgresult = null;
+            try
+            {
+                imgresult = await DataStore.GetImagesAsync(this, App.Current.UserProfile.COD_AZIENDA, BookingItem.IMAGE_KEY, null, "ICON");
+            }
+            catch (Exception ex)
+            {
+                LogApp.CallwsLog(ex, "BookingStepTwo - Map");
+            }
             UniPage.SetWait(false);
-            await App.PushAsync(new ShowImage(imgresult.IMGRESOURCE, "Mappa postazione"));
+            if (imgresult?.IMGRESOURCE != null)
+                await App.PushAsync(new ShowImage(imgresult.IMGRESOURCE, "Mappa postazione"));
+            else
+                await DisplayAlert(DependencyService.Resolve<ILocalized>().GetString("ALERT"), DependencyService.Resolve<ILocalized>().GetString("ALERT_MSG_ERROR_GENERIC"), "OK");
         }
 
         private void Popup_Closed(object sender, EventArgs e)

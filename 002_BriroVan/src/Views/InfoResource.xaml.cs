@@ -84,20 +84,20 @@ namespace BriroVan.Views
 
         async void Agenda_Clicked(object sender, EventArgs e)
         {
-            // viewModel is set only after OnAppearing loads; a tap before that finds it null.
+            // viewModel is set only after OnAppearing loads; a tap before that does nothing.
+            if (viewModel == null) return;
             await App.PushAsync(new Agenda(viewModel.InfoResource));
         }
 
         internal static SfRotatorItem ImportImage(string resource)
         {
-            // The stream is created once and handed back by the same lambda, so the image source
-            // can be read only from its start position once; the tap opens the full-screen view
-            // from the base64 text instead.
-            Stream stream = new MemoryStream(System.Convert.FromBase64String(resource));
+            // Each read of the image source gets a new stream over the same bytes; the tap opens
+            // the full-screen view from the base64 text.
+            byte[] bytes = System.Convert.FromBase64String(resource);
 
             Image image = new Image
             {
-                Source = ImageSource.FromStream(() => { return stream; })
+                Source = ImageSource.FromStream(() => { return new MemoryStream(bytes); })
             };
 
             var tgr = new TapGestureRecognizer();

@@ -75,13 +75,13 @@ namespace BriroVan.Views
 		private async Task DoLogin()
 		{
 			int counter = 0;
-			// Waits for the notification token, at most four sleeps of 500 ms (about 2 s),
-			// blocking the calling thread. If the token is still empty, login proceeds with it
-			// empty.
+			// Waits for the notification token, at most four delays of 500 ms (about 2 s),
+			// without blocking the calling thread. If the token is still empty, login proceeds
+			// with it empty.
 			while (string.IsNullOrEmpty(App.Current.NotifyToken) && ++counter < 5)
 			{
 				// Attendo il Token 
-				System.Threading.Thread.Sleep(500);
+				await Task.Delay(500);
 			}
 
 			if (await RestAPI.LoginAsync(this, LoginItem.Email, LoginItem.Password, LoginItem.RememberLogin, App.Current.NotifyToken))
@@ -126,7 +126,7 @@ namespace BriroVan.Views
 		protected override bool OnBackButtonPressed()
 		{
 			//Disable Android back button
-			return false;
+			return true;
 		}
 
 		protected void CheckReset(object sender, EventArgs e)

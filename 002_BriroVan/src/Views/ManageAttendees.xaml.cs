@@ -57,7 +57,6 @@ namespace BriroVan.Views
                 IsBusy = true;
                 try
                 {
-                    viewModel.ItemAttendeesAddressBook.Clear();
                     IEnumerable<AddressBookItem> ListAddressBook;
                     // Text with '@' is treated as a typed email address and becomes one local
                     // entry; its add button shows only when Utility.isEmail accepts it.
@@ -74,6 +73,9 @@ namespace BriroVan.Views
 
                     if (ListAddressBook != null)
                     {
+                        // Cleared only once this search has answered, so searches that overlap
+                        // do not mix their rows.
+                        viewModel.ItemAttendeesAddressBook.Clear();
                         foreach (AddressBookItem a in ListAddressBook)
                         {
                             viewModel.ItemAttendeesAddressBook.Add(a);

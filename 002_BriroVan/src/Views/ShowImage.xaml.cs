@@ -19,10 +19,9 @@ namespace BriroVan.Views
 
             // Throws if the resource is not valid Base64, before the editor gets any source.
             var byte64 = Convert.FromBase64String(resource);
-            MemoryStream stream = new MemoryStream(byte64);
             var purposeSample = new
             {
-                Source = ImageSource.FromStream(() => { return stream; }),
+                Source = ImageSource.FromStream(() => { return new MemoryStream(byte64); }),
             };
 
             // Hides every editing tool so only zoom, pan and the toolbar remain.
