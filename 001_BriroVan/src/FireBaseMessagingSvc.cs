@@ -26,7 +26,8 @@ namespace BriroVan
 
         void SendRegistrationToServer(string token)
         {
-            App.Current.NotifyToken = token;
+            // Before the app is loaded there is no App to keep it; the load fetches the token itself.
+            if (App.Current != null) App.Current.NotifyToken = token;
         }
 
         public override void OnMessageReceived(RemoteMessage msg)
@@ -35,9 +36,9 @@ namespace BriroVan
 
             var d = GetMsgData(msg);
 
-            // Only messages for the current server and user, while signed in, become
-            // notifications; others are dropped silently.
-            if (d["server"] == App.Current.WebServer && d["user"] == App.Current.User && App.Current.LoggedIn)
+            // Only messages with a text for the current server and user, while the app is loaded
+            // and signed in, become notifications; others are dropped silently.
+            if (App.Current != null && d.GetValueOrDefault("server") == App.Current.WebServer && d.GetValueOrDefault("user") == App.Current.User && App.Current.LoggedIn && d.ContainsKey("text"))
             {
                 // Text "Title|Body" gives a title and body; "Body" alone gives no title. Text past
                 // a second bar is ignored.

@@ -25,9 +25,9 @@ namespace BriroVan
         {
             base.OnViewAdded(child);
 
-            toolbar = child as Toolbar;
-            if (toolbar != null)
+            if (child is Toolbar added)
             {
+                toolbar = added;
                 toolbar.ChildViewAdded += Toolbar_ChildViewAdded;
             }
         }

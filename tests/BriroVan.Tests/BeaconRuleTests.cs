@@ -96,15 +96,18 @@ namespace BriroVan.Tests
         }
     }
 
-    /// <summary>A rule that needs the signed-in app: FireBaseMessagingSvc's message filter.</summary>
+    /// <summary>Rules of the Android head: FireBaseMessagingSvc's message filter (on the signed-in app), the navigation renderer's title.</summary>
     public class SignedInRuleTests : PhoneTest
     {
         [Fact]
         public void PushForThisServerAndSignedInUserBecomesANotificationWithTitleAndBody()
         {
+            var svc = new FireBaseMessagingSvc();
+            Xamarin.Forms.Application.Current = null;   // a new token and a push before the app is loaded
+            svc.OnNewToken("T0");
+            svc.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["server"] = "s", ["user"] = Mario, ["text"] = "x" }));
             StartSignedIn();
             ShinyNotifications.Tray.Clear();
-            var svc = new FireBaseMessagingSvc();
             string Send(string text, string server = null, string user = Mario)
             {
                 ShinyNotifications.Tray.Clear();
@@ -120,6 +123,9 @@ namespace BriroVan.Tests
                 Assert.Equal("A/B", Send("A|B|C"));
                 Assert.Null(Send("x", server: "http://altro.example"));
                 Assert.Null(Send("x", user: Anna));
+                svc.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["server"] = Server.Url, ["user"] = Mario }));
+                svc.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["text"] = "x" }));
+                Assert.Empty(ShinyNotifications.Tray);
                 App.Current.LoggedIn = false;
                 Assert.Null(Send("x"));
             }
@@ -128,6 +134,19 @@ namespace BriroVan.Tests
                 NotificationDelegate.SetLastNotification(null);
                 ShinyNotifications.Tray.Clear();
             }
+        }
+
+        [Fact]
+        public void NavigationRendererStylesTheTitleAddedAfterAnotherChild()
+        {
+            var ctx = new Android.Content.ContextWrapper();
+            var renderer = new OneBookingNavigationPageRenderer(ctx);
+            var toolbar = new AndroidX.AppCompat.Widget.Toolbar(ctx);
+            var title = new AndroidX.AppCompat.Widget.AppCompatTextView(ctx);
+            renderer.AddView(toolbar);
+            renderer.AddView(new Android.Views.View(ctx));
+            toolbar.AddView(title);
+            Assert.Equal(Android.Views.TextAlignment.Center, title.TextAlignment);
         }
     }
 }

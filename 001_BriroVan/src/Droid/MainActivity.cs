@@ -76,9 +76,9 @@ namespace BriroVan.Droid
 		}
         protected override void OnResume()
         {
-            // Skips base.OnResume when Play Services cannot be made available, since
-            // FinishAffinity has already closed the task.
-            if (!CheckGooglePlayServices()) return;
+            // base.OnResume runs even when Play Services cannot be made available and
+            // FinishAffinity has closed the task, since Android requires it.
+            CheckGooglePlayServices();
 
             base.OnResume();
         }
