@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BriroVan.Services;
 using DorvaLinCommon.Bluetooth;
 using DorvaLinCommon.Models;
 using Firebase.Messaging;
+using Microsoft.Extensions.DependencyInjection;
 using Shiny;
 using Shiny.BluetoothLE.Central;
 using Xunit;
@@ -77,6 +80,74 @@ namespace BriroVan.Tests
                 BlueTooth.StopGlobalScan();
                 BleRadio.Take("BE_A");
                 BleRadio.Take("BE_B");
+            }
+        }
+
+        [Fact]
+        public void StartingAndStoppingScansWhileABatchRunsLeavesTheScanRunning()
+        {
+            if (ShinyBLE.Central == null) ShinyHost.Init(new BriroVanShinyStartup());
+            var inBatch = new ManualResetEventSlim();
+            var done = new ManualResetEventSlim();
+            BleRadio.Put("BE_X", -60);
+            try
+            {
+                foreach (var global in new[] { false, true })
+                {
+                    // "a"'s manager holds the scan thread inside the batch while this thread changes the scans.
+                    BlueTooth.StopGlobalScan();
+                    inBatch.Reset();
+                    done.Reset();
+                    if (global) BlueTooth.StartGlobalScan("^BE_", 100, 2);
+                    var a = new ObservableList<Peripheral>();
+                    BlueTooth.StartScan("a", new ScanFilter(true), a, (p, added) => { inBatch.Set(); done.Wait(1000); });
+                    BlueTooth.StartScan("b", new ScanFilter(true));
+                    Assert.True(inBatch.Wait(5000));
+                    BlueTooth.StopScan("b");
+                    BlueTooth.StartScan("c", new ScanFilter(true));
+                    done.Set();
+                    BleRadio.Put("BE_Y", -60);
+                    Until(() => Names(a).Contains("BE_Y"));
+                    BleRadio.Take("BE_Y");
+                }
+            }
+            finally
+            {
+                BlueTooth.StopGlobalScan();
+                BleRadio.Take("BE_X");
+                BleRadio.Take("BE_Y");
+            }
+        }
+
+        sealed class RadioOff : ShinyStartup, ICentralManager
+        {
+            public readonly ManualResetEventSlim Failed = new ManualResetEventSlim();
+            public override void ConfigureServices(IServiceCollection services) => services.AddSingleton<ICentralManager>(this);
+            public AccessState Status => AccessState.Available;
+            public IObservable<IScanResult> Scan() => Observable.Throw<IScanResult>(new Exception("radio off"), Scheduler.Default).Finally(Failed.Set);
+        }
+
+        [Fact]
+        public void AScanThatFailedIsStartedAgainByTheNextStartScan()
+        {
+            var off = new RadioOff();
+            var list = new ObservableList<Peripheral>();
+            BlueTooth.StopGlobalScan();
+            ShinyHost.Init(off);
+            try
+            {
+                Assert.True(BlueTooth.StartScan("x", new ScanFilter(true)));
+                Assert.True(off.Failed.Wait(5000));
+                ShinyHost.Init(new BriroVanShinyStartup());
+                BleRadio.Put("BE_E", -60);
+                Assert.True(BlueTooth.StartScan("e", new ScanFilter(true), list));
+                Until(() => Names(list).Contains("BE_E"));
+            }
+            finally
+            {
+                ShinyHost.Init(new BriroVanShinyStartup());
+                BlueTooth.StopScan();
+                BleRadio.Take("BE_E");
             }
         }
 

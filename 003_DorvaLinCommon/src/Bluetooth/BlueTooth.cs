@@ -67,7 +67,8 @@ namespace DorvaLinCommon.Bluetooth
     public class BlueTooth
     {
         /// <summary>
-        /// L guards creating and disposing the shared scan; L2 guards the isProcessing flag.
+        /// L guards creating and disposing the shared scan; L2 guards the isProcessing flag; a lock
+        /// on ActiveScans guards ActiveScans, LocalScans and the global list, held through each batch.
         /// </summary>
         static readonly object L = new object();
         static readonly object L2 = new object();
@@ -124,7 +125,7 @@ namespace DorvaLinCommon.Bluetooth
             if (emulate != null) Emulate = emulate;
             if (IsGlobal)
             {
-                return StartLocalScan(ScanName, filter, PeripheralList, manager);
+                lock (ActiveScans) return StartLocalScan(ScanName, filter, PeripheralList, manager);
             }
             var status = ShinyBLE.Central?.Status;
             // Unknown is allowed because the state can be unresolved before the first scan; other
@@ -137,7 +138,7 @@ namespace DorvaLinCommon.Bluetooth
                 PeripheralList = new ObservableList<Peripheral>();
             // Re-using a scan name replaces its filter and list, but the handler attached to an
             // earlier list stays attached.
-            ActiveScans[ScanName] = new ScanResults() { filter = filter, Peripherals  = PeripheralList };
+            lock (ActiveScans) ActiveScans[ScanName] = new ScanResults() { filter = filter, Peripherals  = PeripheralList };
             
 
             // Each call adds another handler, so starting the same list twice with a manager
@@ -186,6 +187,10 @@ namespace DorvaLinCommon.Bluetooth
                                           isProcessing = true;
                                       }
 
+                                      try
+                                      {
+                                      lock (ActiveScans)
+                                      {
                                       Dictionary<string,List<Peripheral>> performAdd = null;
                            
 
@@ -266,15 +271,22 @@ namespace DorvaLinCommon.Bluetooth
                                 else i++;
                             }
                         }
+                                      }
+                                      }
+                                      finally
+                                      {
                         lock (L2)
                             {
                                 isProcessing = false;
                             }
+                                      }
                         },ex =>
                         {
                             // On a scan error the flag is reset so a later subscription is not
-                            // blocked; this subscription has ended.
+                            // blocked, and, as this subscription has ended, btscan is released so a
+                            // later StartScan starts a new one.
                             isProcessing = false;
+                            lock (L) btscan = null;
                             return;
                         });
                     }
@@ -399,12 +411,12 @@ namespace DorvaLinCommon.Bluetooth
         {
             if (IsGlobal)
             {
-                StopLocalScan(ScanName);
+                lock (ActiveScans) StopLocalScan(ScanName);
                 return;
             }
             if (ScanName == null)
             {
-                ActiveScans.Clear();
+                lock (ActiveScans) ActiveScans.Clear();
                 btscan?.Dispose();
                 btscan = null;
             }
@@ -412,7 +424,7 @@ namespace DorvaLinCommon.Bluetooth
             {
                 if (ActiveScans.ContainsKey(ScanName))
                 {
-                    ActiveScans.Remove(ScanName);
+                    lock (ActiveScans) ActiveScans.Remove(ScanName);
                     // The platform scan is released when the last named scan stops; the recheck
                     // under the lock avoids racing a new start.
                     if (ActiveScans.Count() == 0)
@@ -448,9 +460,9 @@ namespace DorvaLinCommon.Bluetooth
         /// </summary>
         public static void StopGlobalScan()
         {
-            LocalScans?.Clear();
+            lock (ActiveScans) LocalScans?.Clear();
             IsGlobal = false;
-            GlobalPeripheralList.Clear();
+            lock (ActiveScans) GlobalPeripheralList.Clear();
             StopScan();
         }
 
