@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BriroVan.Services;
 using DorvaLinCommon.Bluetooth;
 using DorvaLinCommon.Models;
 using Firebase.Messaging;
+using Microsoft.Extensions.DependencyInjection;
 using Shiny;
 using Shiny.BluetoothLE.Central;
 using Xunit;
@@ -81,6 +84,74 @@ namespace BriroVan.Tests
         }
 
         [Fact]
+        public void StartingAndStoppingScansWhileABatchRunsLeavesTheScanRunning()
+        {
+            if (ShinyBLE.Central == null) ShinyHost.Init(new BriroVanShinyStartup());
+            var inBatch = new ManualResetEventSlim();
+            var done = new ManualResetEventSlim();
+            BleRadio.Put("BE_X", -60);
+            try
+            {
+                foreach (var global in new[] { false, true })
+                {
+                    // "a"'s manager holds the scan thread inside the batch while this thread changes the scans.
+                    BlueTooth.StopGlobalScan();
+                    inBatch.Reset();
+                    done.Reset();
+                    if (global) BlueTooth.StartGlobalScan("^BE_", 100, 2);
+                    var a = new ObservableList<Peripheral>();
+                    BlueTooth.StartScan("a", new ScanFilter(true), a, (p, added) => { inBatch.Set(); done.Wait(1000); });
+                    BlueTooth.StartScan("b", new ScanFilter(true));
+                    Assert.True(inBatch.Wait(5000));
+                    BlueTooth.StopScan("b");
+                    BlueTooth.StartScan("c", new ScanFilter(true));
+                    done.Set();
+                    BleRadio.Put("BE_Y", -60);
+                    Until(() => Names(a).Contains("BE_Y"));
+                    BleRadio.Take("BE_Y");
+                }
+            }
+            finally
+            {
+                BlueTooth.StopGlobalScan();
+                BleRadio.Take("BE_X");
+                BleRadio.Take("BE_Y");
+            }
+        }
+
+        sealed class RadioOff : ShinyStartup, ICentralManager
+        {
+            public readonly ManualResetEventSlim Failed = new ManualResetEventSlim();
+            public override void ConfigureServices(IServiceCollection services) => services.AddSingleton<ICentralManager>(this);
+            public AccessState Status => AccessState.Available;
+            public IObservable<IScanResult> Scan() => Observable.Throw<IScanResult>(new Exception("radio off"), Scheduler.Default).Finally(Failed.Set);
+        }
+
+        [Fact]
+        public void AScanThatFailedIsStartedAgainByTheNextStartScan()
+        {
+            var off = new RadioOff();
+            var list = new ObservableList<Peripheral>();
+            BlueTooth.StopGlobalScan();
+            ShinyHost.Init(off);
+            try
+            {
+                Assert.True(BlueTooth.StartScan("x", new ScanFilter(true)));
+                Assert.True(off.Failed.Wait(5000));
+                ShinyHost.Init(new BriroVanShinyStartup());
+                BleRadio.Put("BE_E", -60);
+                Assert.True(BlueTooth.StartScan("e", new ScanFilter(true), list));
+                Until(() => Names(list).Contains("BE_E"));
+            }
+            finally
+            {
+                ShinyHost.Init(new BriroVanShinyStartup());
+                BlueTooth.StopScan();
+                BleRadio.Take("BE_E");
+            }
+        }
+
+        [Fact]
         public void CacheLoadsEachKeyOnceAndKeepsNoNull()
         {
             int calls = 0;
@@ -96,15 +167,18 @@ namespace BriroVan.Tests
         }
     }
 
-    /// <summary>A rule that needs the signed-in app: FireBaseMessagingSvc's message filter.</summary>
+    /// <summary>Rules of the Android head: FireBaseMessagingSvc's message filter (on the signed-in app), the navigation renderer's title.</summary>
     public class SignedInRuleTests : PhoneTest
     {
         [Fact]
         public void PushForThisServerAndSignedInUserBecomesANotificationWithTitleAndBody()
         {
+            var svc = new FireBaseMessagingSvc();
+            Xamarin.Forms.Application.Current = null;   // a new token and a push before the app is loaded
+            svc.OnNewToken("T0");
+            svc.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["server"] = "s", ["user"] = Mario, ["text"] = "x" }));
             StartSignedIn();
             ShinyNotifications.Tray.Clear();
-            var svc = new FireBaseMessagingSvc();
             string Send(string text, string server = null, string user = Mario)
             {
                 ShinyNotifications.Tray.Clear();
@@ -120,6 +194,9 @@ namespace BriroVan.Tests
                 Assert.Equal("A/B", Send("A|B|C"));
                 Assert.Null(Send("x", server: "http://altro.example"));
                 Assert.Null(Send("x", user: Anna));
+                svc.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["server"] = Server.Url, ["user"] = Mario }));
+                svc.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["text"] = "x" }));
+                Assert.Empty(ShinyNotifications.Tray);
                 App.Current.LoggedIn = false;
                 Assert.Null(Send("x"));
             }
@@ -128,6 +205,19 @@ namespace BriroVan.Tests
                 NotificationDelegate.SetLastNotification(null);
                 ShinyNotifications.Tray.Clear();
             }
+        }
+
+        [Fact]
+        public void NavigationRendererStylesTheTitleAddedAfterAnotherChild()
+        {
+            var ctx = new Android.Content.ContextWrapper();
+            var renderer = new OneBookingNavigationPageRenderer(ctx);
+            var toolbar = new AndroidX.AppCompat.Widget.Toolbar(ctx);
+            var title = new AndroidX.AppCompat.Widget.AppCompatTextView(ctx);
+            renderer.AddView(toolbar);
+            renderer.AddView(new Android.Views.View(ctx));
+            toolbar.AddView(title);
+            Assert.Equal(Android.Views.TextAlignment.Center, title.TextAlignment);
         }
     }
 }
