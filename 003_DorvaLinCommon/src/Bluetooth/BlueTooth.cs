@@ -460,9 +460,12 @@ namespace DorvaLinCommon.Bluetooth
         /// </summary>
         public static void StopGlobalScan()
         {
-            lock (ActiveScans) LocalScans?.Clear();
-            IsGlobal = false;
-            lock (ActiveScans) GlobalPeripheralList.Clear();
+            lock (ActiveScans)
+            {
+                LocalScans?.Clear();
+                IsGlobal = false;
+                GlobalPeripheralList.Clear();
+            }
             StopScan();
         }
 
