@@ -34,7 +34,6 @@ namespace BriroVan
 
         private void Toolbar_ChildViewAdded(object sender, ViewGroup.ChildViewAddedEventArgs e)
         {
-            var childType = e.Child.GetType();
             // The first text view added to the toolbar is taken as the title.
             if (e.Child is AppCompatTextView currentTitle)
             {

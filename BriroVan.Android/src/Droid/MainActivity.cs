@@ -43,7 +43,7 @@ namespace BriroVan.Droid
 			var setup = DependencyService.Resolve<IAppSetup>();
             // Called for its side effect: copies the bundled database on first run before the App
             // opens it.
-            var fileLocal = setup.GetLocalFilePath();
+            setup.GetLocalFilePath();
 
 			DependencyService.Register<IAppVersion, Version_Android>();
 
