@@ -32,7 +32,7 @@ namespace DorvaLinCommon.Models
         }
 
         public Guid Uuid { get; set; }
-        public int Maior { get; set; }
+        public int Major { get; set; }
         public int Minor { get; set; }
         /// <summary>
         /// Local clock time of the latest sighting; the scanner drops the entry once it is older
