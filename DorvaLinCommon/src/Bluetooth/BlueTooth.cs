@@ -67,11 +67,12 @@ namespace DorvaLinCommon.Bluetooth
     public class BlueTooth
     {
         /// <summary>
-        /// L guards creating and disposing the shared scan; L2 guards the isProcessing flag; a lock
-        /// on ActiveScans guards ActiveScans, LocalScans and the global list, held through each batch.
+        /// BtScanLock guards creating and disposing the shared scan; ProcessingLock guards the
+        /// isProcessing flag; a lock on ActiveScans guards ActiveScans, LocalScans and the global
+        /// list, held through each batch.
         /// </summary>
-        static readonly object L = new object();
-        static readonly object L2 = new object();
+        static readonly object BtScanLock = new object();
+        static readonly object ProcessingLock = new object();
         static IDisposable btscan;
         static readonly Dictionary<string, ScanResults> ActiveScans = new Dictionary<string, ScanResults>();
         static readonly ObservableList<Peripheral> GlobalPeripheralList =  new ObservableList<Peripheral>();
@@ -170,7 +171,7 @@ namespace DorvaLinCommon.Bluetooth
 
             // Double-checked so concurrent starts create only one platform scan; later scans just
             // join ActiveScans.
-            if (btscan == null) lock (L)
+            if (btscan == null) lock (BtScanLock)
                 if (btscan == null)
                 {
                     try
@@ -181,7 +182,7 @@ namespace DorvaLinCommon.Bluetooth
                                   .Synchronize()
                                   .Subscribe(results =>
                                   {
-                                      lock (L2)
+                                      lock (ProcessingLock)
                                       {
                                           if (isProcessing) return;
                                           isProcessing = true;
@@ -275,7 +276,7 @@ namespace DorvaLinCommon.Bluetooth
                                       }
                                       finally
                                       {
-                        lock (L2)
+                        lock (ProcessingLock)
                             {
                                 isProcessing = false;
                             }
@@ -286,7 +287,7 @@ namespace DorvaLinCommon.Bluetooth
                             // blocked, and, as this subscription has ended, btscan is released so a
                             // later StartScan starts a new one.
                             isProcessing = false;
-                            lock (L) btscan = null;
+                            lock (BtScanLock) btscan = null;
                             return;
                         });
                     }
@@ -357,9 +358,8 @@ namespace DorvaLinCommon.Bluetooth
                     }
                 };
             }
-            (ObservableList<Peripheral> PeripheralList, ScanFilter filter, Action<Peripheral, bool> manager) ConfigScanTpl = (PeripheralList, filter, manager);
             // Re-using a name replaces its configuration for future global changes.
-            LocalScans[ScanName] = ConfigScanTpl;
+            LocalScans[ScanName] = (PeripheralList, filter, manager);
             return true;
         }
 
@@ -429,7 +429,7 @@ namespace DorvaLinCommon.Bluetooth
                     // under the lock avoids racing a new start.
                     if (ActiveScans.Count() == 0)
                     {
-                        lock (L) { if (ActiveScans.Count == 0) {
+                        lock (BtScanLock) { if (ActiveScans.Count == 0) {
                                 btscan?.Dispose();
                                 btscan = null;
                             }
