@@ -17,7 +17,7 @@ namespace BriroVan.Services
                 if (!item.CHECKIN_VISIBLE)
                     return false;
 
-                if (item.FLG_PIN_MAIL == 2)
+                if (item.FLG_PIN_MAIL == Constants.FLG_PIN_MAIL_PinInverso)
                 {
                     string x = null;
                     do

@@ -79,7 +79,7 @@ namespace BriroVan.ViewModels
                         RESOURCENAME = item.RESOURCENAME,
                         RESOURCE_LOCATION = item.OULOCATION,
                         NODEID = item.NODE_ID,
-                        Mode = 1,
+                        Mode = BookingItem.MODE_NEW,
                         COMPANYID = App.Current.UserProfile.COD_AZIENDA,
                         Recurrence = Recurrence.RecurrenceData
                     }, false)
