@@ -147,7 +147,7 @@ namespace BriroVan
         {
             var L = new LocationTreeItem()
             {
-                NODE_DES = (string)node.Text,
+                NODE_DES = node.Text,
                 NODE_PATH = node.PATH,
                 NODE_ID = node.ID,
             };

@@ -288,7 +288,7 @@ namespace BriroVan.Services
                 var apires = await RestCallAsync(callingPage, webServer, "mobile/", "initialize", "INIT", new Dictionary<string, string>
                 {
                     { "Hash", Utility.GetHash(PropsValues)},
-                    { "Props", (Math.Pow(2, (double)Props.Count) - 1).ToString()}
+                    { "Props", (Math.Pow(2, Props.Count) - 1).ToString()}
                 });
                 // NotFound falls back to "getapiversion", and is also what the no-network path
                 // returns. The fallback sends a null body, which is posted as JSON "null".
