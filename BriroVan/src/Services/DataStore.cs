@@ -546,9 +546,7 @@ namespace BriroVan.Services
             var result = await RestAPI.RestCallAsync(CallingPage, "calendarbooking2", par);
             // The result is deserialized without checking the status, so error handling depends on
             // DeserializeResult.
-            EditBookingResponse deserializeResult = RestAPI.DeserializeResult<EditBookingResponse>(result, false);
-
-            return deserializeResult;
+            return RestAPI.DeserializeResult<EditBookingResponse>(result, false);
         }
 
 
@@ -580,8 +578,7 @@ namespace BriroVan.Services
             par.Add("task", Task);
             if (MasterUniqueId != null) par.Add("masteruniqueid", MasterUniqueId);
             var result = await RestAPI.RestCallAsync(CallingPage, "editbooking", par);
-            var deserializeResult = RestAPI.DeserializeResult<EditBookingResponse>(result, false);
-            return deserializeResult;
+            return RestAPI.DeserializeResult<EditBookingResponse>(result, false);
         }
 
         public static async Task<GeneralResponse> Register(Page CallingPage, string name, string mail, string company)
@@ -600,8 +597,7 @@ namespace BriroVan.Services
             {
                 // Any non-OK status collapses into a single "Failed" error, and the server detail
                 // is dropped.
-                GeneralResponse genericResult = new GeneralResponse { error = "Failed" };
-                return genericResult;
+                return new GeneralResponse { error = "Failed" };
             }
             else
                 return RestAPI.DeserializeGeneral(result);

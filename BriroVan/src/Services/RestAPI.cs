@@ -183,13 +183,11 @@ namespace BriroVan.Services
 
                 HttpResponseMessage response = await client.PostAsync(url, content);
 
-                var result = new RestAPIResult()
+                return new RestAPIResult()
                 {
                     Status = response.StatusCode,
                     Value = await response.Content.ReadAsStringAsync()
                 };
-
-                return result;
             }
             catch (Exception e)
             {
@@ -375,7 +373,7 @@ namespace BriroVan.Services
                     return false;
                 }
 
-                var tempp = new LoginItem
+                App.Current.UserProfile = new LoginItem
                 {
                     access_token = lr.access_token,
                     token_type = lr.token_type,
@@ -392,7 +390,6 @@ namespace BriroVan.Services
                     ORGANIZATION_UNIT = lr.ORGANIZATION_UNIT
                 };
 
-                App.Current.UserProfile = tempp;
                 App.Current.User = User;
                 App.Current.Password = Password;
 
