@@ -355,17 +355,17 @@ namespace BriroVan
                 // key; the catch block absorbs this.
                 string exec = await pg.DisplayPromptAsync("cmd", "", "OK", "Cancel");
 
-                object autoupdate;
+                object currentvalue;
                 if (exec == "emulatebeaconlist")
-                    autoupdate = EmulateBeaconList;
+                    currentvalue = EmulateBeaconList;
                 else if (exec == "version")
-                    autoupdate = Version + " - api:" + WebApiVersion;
+                    currentvalue = Version + " - api:" + WebApiVersion;
                 else
-                    Properties.TryGetValue(exec, out autoupdate);
+                    Properties.TryGetValue(exec, out currentvalue);
 
                 // The current value is shown as the prompt's initial text so that it can be
                 // edited.
-                var setvalue = await pg.DisplayPromptAsync(exec, "", "OK", "Cancel", null, -1, null, $"{autoupdate}");
+                var setvalue = await pg.DisplayPromptAsync(exec, "", "OK", "Cancel", null, -1, null, $"{currentvalue}");
                 if (setvalue != null)
                 {
                     bool restartglobalscan = true;

@@ -19,14 +19,14 @@ namespace BriroVan.Services
 
                 if (item.FLG_PIN_MAIL == Constants.FLG_PIN_MAIL_PinInverso)
                 {
-                    string x = null;
+                    string pin = null;
                     do
                     {
-                        x=await Pg.DisplayPromptAsync("Check In", (x == null ? "Please enter your PIN for " + $"{item.RESOURCENAME}" : "WRONG PIN: Try again\n"), "OK", "Cancel", null, -1, Keyboard.Numeric, "");
-                        if (x == null)
+                        pin=await Pg.DisplayPromptAsync("Check In", (pin == null ? "Please enter your PIN for " + $"{item.RESOURCENAME}" : "WRONG PIN: Try again\n"), "OK", "Cancel", null, -1, Keyboard.Numeric, "");
+                        if (pin == null)
                             return false;
                     }
-                    while (x != item.PIN);
+                    while (pin != item.PIN);
 
                 }
                 else if (!await Pg.DisplayAlert("Check In", $"Vuoi effettuare il CHECK-IN di {item.RESOURCENAME}?", "Sì", "No"))

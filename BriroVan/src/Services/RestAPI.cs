@@ -149,16 +149,16 @@ namespace BriroVan.Services
             // The header is added only when it is missing, so a token refreshed by a later login
             // is not picked up while an older Authorization header stays in place; it is cleared
             // only by an unauthenticated call.
-            bool needauth = client.DefaultRequestHeaders.Contains("Authorization");
+            bool hasauth = client.DefaultRequestHeaders.Contains("Authorization");
 
             if (type != "LOGIN" && type != "LOGAPP" && type != "INIT")
             {
-                if (!needauth)
+                if (!hasauth)
                     client.DefaultRequestHeaders.Add("Authorization", "bearer " + App.Current.UserProfile.access_token);
             }
             else
             {
-                if (needauth)
+                if (hasauth)
                     client.DefaultRequestHeaders.Remove("Authorization");
             }
 
