@@ -85,16 +85,16 @@ namespace BriroVan.ViewModels
                 if (IsNotPool)
                     return null;
 
-                var Used = new List<string>();
+                var descriptions = new List<string>();
                 foreach (var pts in PoolTimeSlots)
                 {
                     // Free count is capacity minus used, e.g. CAPACITY 10 and USED 3 give "(7 of
                     // 10 free)".
                     var desc = pts.DESCRIPTION + (pts.IsPast ? " (not available)" : $"({pts.CAPACITY - pts.USED} of {pts.CAPACITY} free)");
-                    Used.Add(desc);
+                    descriptions.Add(desc);
                 }
 
-                return Used;
+                return descriptions;
             }
         }
 

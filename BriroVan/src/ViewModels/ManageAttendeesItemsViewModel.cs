@@ -49,9 +49,9 @@ namespace BriroVan.ViewModels
             AllowEdit = allowedit;
 
             // Copied into a new collection, so edits here do not change the caller's list.
-            foreach (var service in itemAttendeesBooking)
+            foreach (var attendee in itemAttendeesBooking)
             {
-                ItemAttendeesBooking.Add(service);
+                ItemAttendeesBooking.Add(attendee);
             }
         }
     }

@@ -53,8 +53,8 @@ namespace BriroVan.ViewModels
                 Meetings.Clear();
                 if (!ROOM.IsPool)
                 {
-                    var rooms = await DataStore.GetAgendaAsync(this.page, ROOM.RESOURCEID, null, Start, End);
-                    foreach (var meeting in rooms)
+                    var agenda = await DataStore.GetAgendaAsync(this.page, ROOM.RESOURCEID, null, Start, End);
+                    foreach (var meeting in agenda)
                     {
                         meeting.ROOMTYPE = ROOM.ROOMTYPE;
                         meeting.CurrentUser = App.Current.User;
