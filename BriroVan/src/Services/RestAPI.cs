@@ -149,16 +149,16 @@ namespace BriroVan.Services
             // The header is added only when it is missing, so a token refreshed by a later login
             // is not picked up while an older Authorization header stays in place; it is cleared
             // only by an unauthenticated call.
-            bool needauth = client.DefaultRequestHeaders.Contains("Authorization");
+            bool hasauth = client.DefaultRequestHeaders.Contains("Authorization");
 
             if (type != "LOGIN" && type != "LOGAPP" && type != "INIT")
             {
-                if (!needauth)
+                if (!hasauth)
                     client.DefaultRequestHeaders.Add("Authorization", "bearer " + App.Current.UserProfile.access_token);
             }
             else
             {
-                if (needauth)
+                if (hasauth)
                     client.DefaultRequestHeaders.Remove("Authorization");
             }
 
@@ -183,13 +183,11 @@ namespace BriroVan.Services
 
                 HttpResponseMessage response = await client.PostAsync(url, content);
 
-                var result = new RestAPIResult()
+                return new RestAPIResult()
                 {
                     Status = response.StatusCode,
                     Value = await response.Content.ReadAsStringAsync()
                 };
-
-                return result;
             }
             catch (Exception e)
             {
@@ -288,7 +286,7 @@ namespace BriroVan.Services
                 var apires = await RestCallAsync(callingPage, webServer, "mobile/", "initialize", "INIT", new Dictionary<string, string>
                 {
                     { "Hash", Utility.GetHash(PropsValues)},
-                    { "Props", (Math.Pow(2, (double)Props.Count) - 1).ToString()}
+                    { "Props", (Math.Pow(2, Props.Count) - 1).ToString()}
                 });
                 // NotFound falls back to "getapiversion", and is also what the no-network path
                 // returns. The fallback sends a null body, which is posted as JSON "null".
@@ -375,7 +373,7 @@ namespace BriroVan.Services
                     return false;
                 }
 
-                var tempp = new LoginItem
+                App.Current.UserProfile = new LoginItem
                 {
                     access_token = lr.access_token,
                     token_type = lr.token_type,
@@ -392,7 +390,6 @@ namespace BriroVan.Services
                     ORGANIZATION_UNIT = lr.ORGANIZATION_UNIT
                 };
 
-                App.Current.UserProfile = tempp;
                 App.Current.User = User;
                 App.Current.Password = Password;
 
