@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion's SfRadioButton, SfRadioGroupKey and SfRadioGroup (Syncfusion.Buttons.XForms,
-// namespace Syncfusion.XForms.Buttons): written from the app's callers (BookingStepTwo.3.xaml.cs makes
+// namespace Syncfusion.XForms.Buttons): written from the app's callers (BookingStepTwo.TimeSlotTemplate.cs makes
 // SfRadioButtons with GroupKey = the page resource SfRadioGroupKey and binds IsChecked; BookingStepTwo.xaml
 // declares the key and puts the list of those rows in an SfRadioGroup). Buttons sharing a key keep one
 // checked: checking one unchecks the others; the user cannot untick the checked one.

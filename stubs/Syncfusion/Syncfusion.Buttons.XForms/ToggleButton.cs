@@ -2,7 +2,7 @@
 // the common base of SfCheckBox and SfRadioButton: written from the app's callers (IsChecked as bool?
 // with IsCheckedProperty, CheckedColor, UncheckedColor, Text, TextColor, TickColor, FontSize,
 // LineBreakModeProperty and the StateChanged event; TreeView.cs, UniPage.cs, BookingStepOne*.cs,
-// BookingStepTwo.xaml, Filter.xaml, PopupLayout.2/.3.xaml.cs). Inside it is a plain Xamarin.Forms
+// BookingStepTwo.xaml, Filter.xaml, PopupLayout.Layout.cs/.ModesAndNodeTemplate.cs). Inside it is a plain Xamarin.Forms
 // CheckBox beside a Label: ticking the CheckBox sets IsChecked and raises StateChanged.
 using System;
 using Xamarin.Forms;
@@ -12,7 +12,7 @@ namespace Syncfusion.XForms.Buttons
     public class ToggleButton : ContentView
     {
         // Two-way by default: the callers bind it without a mode and read the model back
-        // (PopupLayout.2.xaml.cs week days, BookingStepTwo.3.xaml.cs SELECTED).
+        // (PopupLayout.Layout.cs week days, BookingStepTwo.TimeSlotTemplate.cs SELECTED).
         public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(
             nameof(IsChecked), typeof(bool?), typeof(ToggleButton), false, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((ToggleButton)b).OnIsCheckedChanged((bool?)n));
@@ -168,7 +168,7 @@ namespace Syncfusion.XForms.Buttons
         public bool? IsChecked { get; }
     }
 
-    // Stand-in for Syncfusion's LineBreakMode (only WordWrap is used, PopupLayout.3.xaml.cs).
+    // Stand-in for Syncfusion's LineBreakMode (only WordWrap is used, PopupLayout.ModesAndNodeTemplate.cs).
     public enum LineBreakMode
     {
         WordWrap

@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion's SfComboBox (namespace Syncfusion.XForms.ComboBox): written from the app's
-// caller (PopupLayout.2.xaml.cs binds DataSource and SelectedItem, sets DisplayMemberPath, SelectedIndex,
+// caller (PopupLayout.Layout.cs binds DataSource and SelectedItem, sets DisplayMemberPath, SelectedIndex,
 // TextSize and DropDownTextSize). It offers its DataSource in a plain Xamarin.Forms Picker, showing each
 // item's DisplayMemberPath property, and keeps the picked item in SelectedItem. A SelectedIndex given
 // before the source arrives is the default: whenever there is a source and no selected item (also when a

@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion's SfPicker and PickerMode (namespace Syncfusion.SfPicker.XForms): written from
-// the app's callers (BookingStepOne.2.xaml.cs builds it in Dialog mode with a header, a FooterView holding
+// the app's callers (BookingStepOne.Layout.cs builds it in Dialog mode with a header, a FooterView holding
 // the confirm button and ItemsSource bound to the capacities; BookingStepOne.xaml.cs opens it with IsOpen
 // and reads SelectedItem). In Dialog mode it shows nothing until IsOpen is set; then it shows HeaderText,
 // a plain Xamarin.Forms Picker over ItemsSource and, with ShowFooter, the FooterView. The picked item is

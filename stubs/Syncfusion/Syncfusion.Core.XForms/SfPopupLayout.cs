@@ -1,8 +1,8 @@
 // Stand-in for Syncfusion's SfPopupLayout, PopupView and AppearanceMode (namespace
-// Syncfusion.XForms.PopupLayout): written from the app's callers (PopupLayout.xaml.cs/.2/.3 derive from it;
-// BookingStepOne.xaml.cs, BookingStepOne.2.xaml.cs and BookingStepTwo.xaml(.cs) use Content,
+// Syncfusion.XForms.PopupLayout): written from the app's callers (PopupLayout.xaml.cs/.Layout.cs/.ModesAndNodeTemplate.cs derive from it;
+// BookingStepOne.xaml.cs, BookingStepOne.Layout.cs and BookingStepTwo.xaml(.cs) use Content,
 // ContentProperty, IsOpen, Show, Dismiss, Closed and PopupView's AcceptCommand, AppearanceMode,
-// ContentTemplate, WidthRequest, HeightRequest, and PopupLayout.2.xaml.cs binds HeaderTitle). It shows its
+// ContentTemplate, WidthRequest, HeightRequest, and PopupLayout.Layout.cs binds HeaderTitle). It shows its
 // Content; while open it shows the PopupView instead: HeaderTitle, the content made from ContentTemplate
 // (anew at each opening) and an "OK" button, plus "Annulla" in TwoButton mode.
 // OK runs AcceptCommand and closes; Annulla closes; closing raises Closed.

@@ -1,6 +1,6 @@
 // Stand-in for Syncfusion's SfTextInputLayout, ContainerType and ViewPosition (Syncfusion.Core.XForms,
 // namespace Syncfusion.XForms.TextInputLayout): written from the app's callers (Login.xaml, Register.xaml,
-// BookingStepTwo.xaml, Login.xaml.cs, BookingStepOne.2.xaml.cs, PopupLayout.2.xaml.cs). It shows its
+// BookingStepTwo.xaml, Login.xaml.cs, BookingStepOne.Layout.cs, PopupLayout.Layout.cs). It shows its
 // InputView (the XAML child), the Hint above it when ShowHint is on, the TrailingView beside it, and
 // ErrorText below it while HasError is set. The look settings are kept as given.
 using Xamarin.Forms;

@@ -1,7 +1,7 @@
 // Stand-in for Syncfusion's SfTreeView with its enums and event arguments (namespace
 // Syncfusion.XForms.TreeView) and TreeViewNode, CheckBoxMode and AutoExpandMode (namespace
-// Syncfusion.TreeView.Engine): written from the app's callers (PopupLayout.xaml.cs, PopupLayout.2.xaml.cs,
-// PopupLayout.3.xaml.cs, UniPage.cs). It builds one node per item of ItemsSource and, through the
+// Syncfusion.TreeView.Engine): written from the app's callers (PopupLayout.xaml.cs, PopupLayout.Layout.cs,
+// PopupLayout.ModesAndNodeTemplate.cs, UniPage.cs). It builds one node per item of ItemsSource and, through the
 // property named by ChildPropertyName, one per child item; it shows each visible node as a row made from
 // ItemTemplate, whose binding context is the item (ItemTemplateContextType.Item) or the node
 // (ItemTemplateContextType.Node), with a "+"/"-" expander in front of the nodes that have children.
