@@ -12,19 +12,19 @@ namespace BriroVan.Views
     public partial class PopupLayout : Syncfusion.XForms.PopupLayout.SfPopupLayout
     {
         /// <summary>
-        /// There is no PopupLayout.xaml: the popup body is the template built by ch, shown under
+        /// There is no PopupLayout.xaml: the popup body is the template built by ContentTemplateLoader, shown under
         /// the header PopupTitle.
         /// </summary>
         private void InitializeComponent()
         {
             var contentTemplate = new DataTemplate();
-            var loader = new ch { root = this, parentValues = new object[] { contentTemplate, PopupView, this } };
+            var loader = new ContentTemplateLoader { root = this, parentValues = new object[] { contentTemplate, PopupView, this } };
             ((Xamarin.Forms.Internals.IDataTemplate)contentTemplate).LoadTemplate = loader.LoadDataTemplate;
             PopupView.ContentTemplate = contentTemplate;
             PopupView.SetBinding(Syncfusion.XForms.PopupLayout.PopupView.HeaderTitleProperty, new Binding("PopupTitle", source: this));
         }
 
-        private sealed partial class ch
+        private sealed partial class ContentTemplateLoader
         {
             internal PopupLayout root;
             internal object[] parentValues;
