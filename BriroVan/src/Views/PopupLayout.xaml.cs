@@ -99,8 +99,7 @@ namespace BriroVan.Views
                         // The checked node itself is added too, so it and all its ancestors stay
                         // checked while every other checked node is cleared.
                         ParentNodeList.Add(currentparent);
-                        var tmp = currentparent.ParentNode;
-                        currentparent = tmp;
+                        currentparent = currentparent.ParentNode;
                     } while (currentparent != null);
                     //Now uncheck all other olders than current or currrent parent.
                     foreach (var node in locationtreeview.GetCheckedNodes())
