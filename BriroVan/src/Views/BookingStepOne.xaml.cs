@@ -4,7 +4,7 @@ using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BriroVan.ViewModels;
-using SysCallerMemberNameAttribute = System.Runtime.CompilerServices.CallerMemberNameAttribute;
+using System.Runtime.CompilerServices;
 
 namespace BriroVan.Views
 {
@@ -146,7 +146,7 @@ namespace BriroVan.Views
         /// <summary>
         /// The caller's name is added to the error log entry.
         /// </summary>
-        async Task RefreshItemsAsync([SysCallerMemberName] string method = "")
+        async Task RefreshItemsAsync([CallerMemberName] string method = "")
         {
             try
             {
