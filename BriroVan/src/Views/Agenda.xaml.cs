@@ -119,14 +119,10 @@ namespace BriroVan.Views
                 // An empty slot starts a one-hour booking at the tapped time, and the end date
                 // follows the clock past midnight: a tap at 23:30 ends at 00:30 on the next day.
                 ResourceFindItem item = await DataStore.GetResourceByIdAsync(this, Room.RESOURCEID, null);
-                var kind = item.RESOURCE_KIND;
-                var type = item.ROOMTYPE;
-                var _class = item.RESOURCE_CLASS;
-                var resource = item.RESOURCEID;
-                await App.PushAsync(new BookingStepOne(kind,
-                    type,
-                    _class,
-                    resource,
+                await App.PushAsync(new BookingStepOne(item.RESOURCE_KIND,
+                    item.ROOMTYPE,
+                    item.RESOURCE_CLASS,
+                    item.RESOURCEID,
                     new FindBookingResourceItem
                     {
                         STARTDATE = e.Datetime.Date,
