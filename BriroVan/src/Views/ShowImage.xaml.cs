@@ -19,10 +19,6 @@ namespace BriroVan.Views
 
             // Throws if the resource is not valid Base64, before the editor gets any source.
             var byte64 = Convert.FromBase64String(resource);
-            var purposeSample = new
-            {
-                Source = ImageSource.FromStream(() => { return new MemoryStream(byte64); }),
-            };
 
             // Hides every editing tool so only zoom, pan and the toolbar remain.
             imgview.SetToolbarItemVisibility("ack,Text,Add,TextColor,FontFamily,Arial,Noteworthy,MarkerFelt,BradleyHand,SignPainter,Opacity,Path,StrokeThickness,Colors,Opacity,Shape,Rectangle,StrokeThickness,Circle,Arrow,Transform,Crop,free,original,square,3:1,3:2,4:3,5:4,16:9,Rotate,Flip,Reset,Save,Effects,Hue,Saturation,Brightness,Contrast,Blur,Sharpen", false);
@@ -34,7 +30,7 @@ namespace BriroVan.Views
                 imgview.ToolbarSettings.ToolbarItems.Add(new HeaderToolbarItem { Text = "  >" });
             }
 
-            imgview.Source = purposeSample.Source;
+            imgview.Source = ImageSource.FromStream(() => { return new MemoryStream(byte64); });
             Title = title;
         }
 
