@@ -25,7 +25,7 @@ namespace BriroVan.Views
         /// Page over a booking's attendee collection; edits go to the view model's
         /// ItemAttendeesBooking and are written back into this same collection only on confirm.
         /// </summary>
-        public ManageAttendees(ObservableCollection<AttendiesItem> listAttendees, bool isNew, string Title = null, string ListTitle = null)
+        public ManageAttendees(ObservableCollection<AttendiesItem> listAttendees, bool allowEdit, string Title = null, string ListTitle = null)
         {
             InitializeComponent();
             try
@@ -33,7 +33,7 @@ namespace BriroVan.Views
                 // The caller's collection instance is kept so RefreshAttendees can refill it in
                 // place, letting the caller see the new list without a return value.
                 ListAttendees = listAttendees;
-                viewModel = new ManageAttendeesItemsViewModel(isNew, ListAttendees);
+                viewModel = new ManageAttendeesItemsViewModel(allowEdit, ListAttendees);
                 if (Title != null)
                     this.Title = Title;
                 this.ListTitle = ListTitle ?? "Partecipanti aggiunti";
