@@ -112,11 +112,11 @@ namespace BriroVan.Views
                 viewModel.listAttendiesHeightRequest = viewModel.ItemAttendies.Count == 0 ? 40 : 40 * viewModel.ItemAttendies.Count;
                 // Service row heights differ per platform: 60 per row on iOS and 110 on Android.
                 // On any other platform the height is left unchanged.
-                if (Device.RuntimePlatform == Device.iOS.ToString())
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     viewModel.listServicesHeightRequest = viewModel.ItemServices.Count == 0 ? 30 : 60 * viewModel.ItemServices.Count;
                 }
-                else if (Device.RuntimePlatform == Device.Android.ToString())
+                else if (Device.RuntimePlatform == Device.Android)
                 {
                     viewModel.listServicesHeightRequest = viewModel.ItemServices.Count == 0 ? 55 : 110 * viewModel.ItemServices.Count;
                 }
