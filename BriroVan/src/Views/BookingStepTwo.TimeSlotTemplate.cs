@@ -14,7 +14,7 @@ namespace BriroVan.Views {
             // The factory runs once per realized cell, so every row gets its own controls; only
             // the radio group key taken from Resources is shared between rows.
             return new DataTemplate(() => {
-                Frame mainGrid = new Frame {
+                Frame slotFrame = new Frame {
                     Padding = new Thickness(0),
                     Margin = new OnPlatform<Thickness>() { Android = new Thickness(3), iOS = new Thickness(2), WinPhone = new Thickness(3) },
                     BackgroundColor = Color.White,
@@ -118,9 +118,9 @@ namespace BriroVan.Views {
 
                 mainContent.Children.Add(radioButton);
 
-                mainGrid.Content = mainContent;
+                slotFrame.Content = mainContent;
 
-                stackMain.Children.Add(mainGrid);
+                stackMain.Children.Add(slotFrame);
 
                 // The frame is wrapped in a padded stack so the row gets outer spacing around its
                 // border.
