@@ -27,13 +27,13 @@ namespace BriroVan.Views
             
             try
             {
-                 List<ResourceTypeItem> listResourcesType1 = await Services.DataStore.GetResourceTypeItemsAsync(this, true);
+                 List<ResourceTypeItem> listResourcesType = await Services.DataStore.GetResourceTypeItemsAsync(this, true);
                 
                 // The tile row is rebuilt on every appearance; clearing first keeps tiles from
                 // piling up when the page is shown again.
                 StackScrollView2.Children.Clear();
 
-                foreach (ResourceTypeItem resourcetype1 in listResourcesType1)
+                foreach (ResourceTypeItem resourcetype in listResourcesType)
                 {
 
                     StackLayout stackrow = new StackLayout
@@ -46,14 +46,14 @@ namespace BriroVan.Views
 
                     stackrow.Children.Add(new Image
                     {
-                        Source = resourcetype1.ICON_KEY.Replace("type-", "") + "black.png",
+                        Source = resourcetype.ICON_KEY.Replace("type-", "") + "black.png",
                         HorizontalOptions = LayoutOptions.Center,
                         HeightRequest = 50
                     });
 
                     stackrow.Children.Add(new Label
                     {
-                        Text = resourcetype1.RESOURCES_KIND == "PARK" ? "Accesso" : "Prenota",
+                        Text = resourcetype.RESOURCES_KIND == "PARK" ? "Accesso" : "Prenota",
                         TextColor = Color.FromHex("e11b22"),
                         FontFamily = (OnPlatform<string>)App.Current.Resources["ArialBdFont"],
                         HorizontalOptions = LayoutOptions.Center
@@ -61,7 +61,7 @@ namespace BriroVan.Views
 
                     stackrow.Children.Add(new Label
                     {
-                        Text = resourcetype1.RESOURCES_KIND.ToUpper(),
+                        Text = resourcetype.RESOURCES_KIND.ToUpper(),
                         TextColor = Color.Black,
                         FontFamily = (OnPlatform<string>)App.Current.Resources["ArialBdFont"],
                         FontSize = 12,
@@ -78,12 +78,12 @@ namespace BriroVan.Views
                     };
 
                     // Each tile gets its own recognizer whose handler captures this iteration's
-                    // resourcetype1, so a tap opens the booking flow for that tile's kind, room
+                    // resourcetype, so a tap opens the booking flow for that tile's kind, room
                     // type and class.
                     TapGestureRecognizer ItemTap = new TapGestureRecognizer(); // assegna evento al click sulla cella
                     ItemTap.Tapped += async (sender, e) =>
                     {
-                            await App.PushAsync(new BookingStepOne(resourcetype1.RESOURCES_KIND, resourcetype1.ROOMTYPE, resourcetype1.RESOURCES_CLASS));
+                            await App.PushAsync(new BookingStepOne(resourcetype.RESOURCES_KIND, resourcetype.ROOMTYPE, resourcetype.RESOURCES_CLASS));
                     };
                     stackrow.GestureRecognizers.Add(ItemTap);
 
