@@ -90,7 +90,7 @@ namespace BriroVan.Views
                     {
                         ResourceFindItem item = await DataStore.GetResourceByIdAsync(this, null, m.NODE_ID);
                         m.RESOURCEID = item.RESOURCEID;
-                        m.Mode = 1;
+                        m.Mode = BookingItem.MODE_NEW;
                         m.COMPANYID = App.Current.UserProfile.COD_AZIENDA;
                         m.ICON_KEY = item.ICON_KEY;
                         m.IMAGE_KEY = item.IMAGE_KEY;

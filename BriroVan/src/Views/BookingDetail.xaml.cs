@@ -348,7 +348,7 @@ namespace BriroVan.Views
         {
             // Mode 2 edits one occurrence and mode 3 the whole series. Mode 2 is set before the
             // prompt, so cancelling the prompt still leaves the item in mode 2.
-            viewModel.Item.Mode = 2;
+            viewModel.Item.Mode = BookingItem.MODE_EDIT;
             if (viewModel.Item.Recurrence != null)
             {
                 string option = await DisplayActionSheet("Vuoi modificare la singola istanza o l'intera ricorrenza?",
@@ -359,7 +359,7 @@ namespace BriroVan.Views
                 }
                 if (option.StartsWith("T"))
                 {
-                    viewModel.Item.Mode = 3;
+                    viewModel.Item.Mode = BookingItem.MODE_EDIT_RECURRENCE;
                 }
             }
             // The company is taken from the current user's profile before the edit page opens.

@@ -62,7 +62,7 @@ namespace BriroVan.Views
                     RESOURCEID = this.PoolId,
                     NODEID = this.PoolId,
                     POOL = PoolName,
-                    Mode = 1,
+                    Mode = BookingItem.MODE_NEW,
                     UNIQUEID = UniqueId,
                     COMPANYID = App.Current.UserProfile.COD_AZIENDA,
                     FLG_CHECKIN = "1",
